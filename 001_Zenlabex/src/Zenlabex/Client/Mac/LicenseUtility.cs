@@ -1,0 +1,28 @@
+using System;
+using Zenlabex.Client.License;
+using Zenlabex.Client.License.Errors;
+using Zenlabex.Client.Mac.Forms;
+
+namespace Zenlabex.Client.Mac
+{
+    public static class LicenseUtility
+    {
+        public static bool AcquireNewLicense(string clientName)
+        {
+            bool dialogResult = false;
+            using (var window = new AcquireLicenseFormController { ClientName = clientName })
+            {
+                EventHandler onClose = (sender, e) =>
+                {
+                    dialogResult = window.OkResult;
+                    AppKit.NSApplication.SharedApplication.StopModal();
+                };
+                window.OnClose += onClose;
+
+                AppKit.NSApplication.SharedApplication.RunModalForWindow(window.Window);
+            }
+
+            return dialogResult;
+        }
+    }
+}

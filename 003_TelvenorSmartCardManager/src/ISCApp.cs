@@ -1,0 +1,7 @@
+namespace Telvenor.SmartCardManager
+{
+    public interface ISCApp
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telvenor.SmartCardManager.SApp
+{
+    public interface ISDataApp: ISCApp
+    {
+        byte[] GetRawData();
+    }
+}

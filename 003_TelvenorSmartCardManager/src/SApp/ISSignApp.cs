@@ -1,0 +1,8 @@
+using Telvenor.Core.Service;
+namespace Telvenor.SmartCardManager.SApp
+{
+    public interface ISSignApp: ISCApp, ISignaturService
+    {
+        byte[] Certificate { get; }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using Telvenor.SmartCardManager.SApp;
+
+namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
+{
+    public class AppPD : SCApp<CardAccess>, ISDataApp
+    {
+        private byte[] data = null;
+        private byte[] _PD = null;
+
+        #region ISSApp
+        public override string Name => "Persönliche Versichertendaten(EF.PD)";
+
+        public AppPD(CardAccess cardAccess) : base(cardAccess)
+        {
+        }
+
+        public byte[] GetRawData()
+        {
+            if (this.data == null)
+            {
+                var result = this.CardAccess.ReadPD();
+                if (result.State == TrasmitResultState.OK)
+                {
+                    this.data = result.Data;
+                }
+                else
+                {
+                    Debug.WriteLine("Fehler ReadPD: " + result.StatusText);
+                }
+            }
+            return this.data;
+        }
+        #endregion
+        /// <summary>
+        /// Extract Zip File from Buffer
+        /// </summary>
+        /// <returns></returns>
+        private byte[] ReadData()
+        {
+            var buff = GetRawData();
+
+            // read 2 bytes for Zip-Size
+            if (buff.Length < 3)
+            {
+                throw new InvalidDataException("ungültige Daten!");
+            }
+            int size = (buff[1] | (buff[0] << 8));
+            if (size > buff.Length - 2)
+            {
+                throw new InvalidDataException("ungültige Daten!");
+            }
+
+            // Zip Extractor
+            using (MemoryStream outStream = new MemoryStream())
+            {
+                using (GZipStream stream = new GZipStream(new MemoryStream(buff, 2, size), CompressionMode.Decompress))
+                {
+                    stream.CopyTo(outStream);
+                    stream.Close();
+                }
+                outStream.Close();
+                return outStream.ToArray();
+            }
+        }
+        #region PD
+        public byte[] PD
+        {
+            get
+            {
+                if (this._PD == null)
+                {
+                    this._PD = this.ReadData();
+                }
+                return this._PD;
+            }
+        }
+
+        public string PDAsString
+        {
+            get
+            {
+                return Encoding.GetEncoding("ISO-8859-15").GetString(this.PD);
+            }
+        }
+        #endregion
+    }
+}
