@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using Telvenor.SmartCardManager.PCSC;
 using Telvenor.SmartCardManager.SApp;
 
 namespace Telvenor.SmartCardManager.eCard.eHealth.eGK

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using Telvenor.SmartCardManager.PCSC;
 using Telvenor.SmartCardManager.SApp;
 
 namespace Telvenor.SmartCardManager.eCard.eHealth.eGK

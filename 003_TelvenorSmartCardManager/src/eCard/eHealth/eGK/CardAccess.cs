@@ -22,7 +22,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
         public static CommandApduTemplate CMD_READ_STATUS_VD = new CommandApduTemplate(ClaHighPart.Iso0, InstructionCode.ReadBinary, 0x08, 0x00, 0);
 
         public static CommandApduTemplate CMD_READ_PD = new CommandApduTemplate(ClaHighPart.Iso0, InstructionCode.ReadBinary, 0x81, 0x00, 0,
-            new byte[] { 0x00 });
+            0x00);
 
         public static string CMD2_READ_STATUS_VD = "00 b0 8c 00";
         public static string CMD2_READ_PD = "00 b0 81 00";
@@ -30,7 +30,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
         public static string CMD2_READ_GVD = "00 b0 83 00";
 
         public static CommandApduTemplate CMD_READ_VD = new CommandApduTemplate(ClaHighPart.Iso0, InstructionCode.ReadBinary, 0x82, 0x00, 0,
-            new byte[] { 0x00 });
+            0x00);
 
         #endregion
         #region CAL Functions

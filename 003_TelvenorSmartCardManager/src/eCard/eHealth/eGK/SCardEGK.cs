@@ -8,6 +8,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
         public AppStatusVD StatusVD { get; private set; }
         public AppVD VD { get; private set; }
         public AppPD PD { get; private set; }
+        public AppGVD GVD { get; private set; }
 
         public SCardEGK(ISmartCardManager reader) : base(new CardAccess(reader))
         {
@@ -19,6 +20,9 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
     
             this.PD = new AppPD(this.CardAccess);
             this.RegisterApp(this.PD);
+
+            this.GVD = new AppGVD(this.CardAccess);
+            this.RegisterApp(this.GVD);
         }
 
         public override SCType Type { get => SCType.eGK; }
