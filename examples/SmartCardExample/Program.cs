@@ -3,7 +3,9 @@
  * Leser) und gibt je nach Kartentyp die eGK-Daten oder QES-Zertifikat, PIN-Status, PIN-Prüfung
  * und eine geprüfte Signatur des eHBA aus.
  *
- *   mono SmartCardExample.exe [--reader NAME] [PIN] [TEXT]
+ * Mit --apdu wird zusätzlich ein APDU (hex) gesendet und Antwort und Statustext ausgegeben.
+ *
+ *   mono SmartCardExample.exe [--reader NAME] [--apdu HEX] [PIN] [TEXT]
  */
 using System;
 using System.IO;
@@ -23,9 +25,11 @@ namespace SmartCardExample
         public static int Main(string[] args)
         {
             string readerName = null;
-            if (args.Length > 1 && args[0] == "--reader")
+            string apdu = null;
+            while (args.Length > 1 && args[0].StartsWith("--"))
             {
-                readerName = args[1];
+                if (args[0] == "--reader") readerName = args[1];
+                if (args[0] == "--apdu") apdu = args[1];
                 args = args.Skip(2).ToArray();
             }
             string pin = args.Length > 0 ? args[0] : "123456";
@@ -60,6 +64,11 @@ namespace SmartCardExample
                     Console.WriteLine("Verbunden: " + reader.ReaderName);
                     ISCard card = reader.GetCard();
                     Console.WriteLine("Kartentyp: " + (card == null ? SCType.Unknown : card.Type));
+                    if (apdu != null)
+                    {
+                        TransmitResult result = reader.SendAPDU(apdu);
+                        Console.WriteLine("APDU " + result.State + ": " + (result.Data == null ? "" : BitConverter.ToString(result.Data)) + " " + result.StatusText);
+                    }
                     if (card is SCardEGK egk)
                     {
                         Console.WriteLine("StatusVD Zeitstempel: " + egk.StatusVD.Timestamp);
