@@ -1,0 +1,10 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+namespace AppKit
+{
+    public enum NSAlertStyle : ulong
+    {
+        Warning = 0,
+        Informational = 1,
+        Critical = 2,
+    }
+}

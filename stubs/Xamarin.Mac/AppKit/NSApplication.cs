@@ -1,0 +1,250 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+    /// <summary>The main thread is the one that called <see cref="Init"/>; it runs a loop of queued actions
+    /// (<see cref="Run"/>), and every modal session runs a nested loop of the same queue. Windows and alerts
+    /// are not drawn: each one shown writes one line to stdout.</summary>
+    public partial class NSApplication : NSResponder
+    {
+        private static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private static Thread mainThread;
+        private static volatile bool terminated;
+        private readonly Stack<ModalSession> modalSessions = new Stack<ModalSession>();
+        private readonly List<NSWindow> windows = new List<NSWindow>();
+
+        public static NSApplication SharedApplication { get; } = new NSApplication();
+
+        public NSApplicationDelegate Delegate { get; set; }
+
+        /// <summary>The event being handled; the stand-in has no event source, so it is null.</summary>
+        public NSEvent CurrentEvent { get; internal set; }
+
+        public NSWindow[] Windows { get { lock (windows) return windows.ToArray(); } }
+
+        public NSWindow KeyWindow { get { lock (windows) return windows.LastOrDefault(); } }
+
+        public NSWindow ModalWindow { get { lock (modalSessions) return modalSessions.Count > 0 ? modalSessions.Peek().Window : null; } }
+
+        public static void Init()
+        {
+            mainThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new MainLoopContext());
+            NSRunningApplication.RegisterCurrent();
+        }
+
+        /// <summary>Loads the main nib (Info.plist NSMainNibFile) with the application as its owner, calls
+        /// DidFinishLaunching from the loop and runs it until <see cref="Terminate"/>; button titles read from
+        /// stdin press that button in the key window.</summary>
+        public static void Main(string[] args)
+        {
+            if (mainThread == null)
+            {
+                Init();
+            }
+
+            var mainNib = NSBundle.MainBundle.ObjectForInfoDictionary("NSMainNibFile")?.ToString();
+            if (!string.IsNullOrEmpty(mainNib))
+            {
+                new NSNib(mainNib, NSBundle.MainBundle).InstantiateNibWithOwner(SharedApplication, out _);
+            }
+
+            new Thread(ReadUserInput) { IsBackground = true }.Start();
+            SharedApplication.BeginInvokeOnMainThread(() =>
+                SharedApplication.Delegate?.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", SharedApplication)));
+            SharedApplication.Run();
+            Environment.Exit(0);
+        }
+
+        public void Run()
+        {
+            if (mainThread == null)
+            {
+                Init();
+            }
+
+            Pump(() => terminated);
+            Delegate?.WillTerminate(NSNotification.FromName("NSApplicationWillTerminateNotification", this));
+        }
+
+        [Export("terminate:")]
+        public void Terminate(NSObject sender)
+        {
+            terminated = true;
+            queue.Add(() => { });
+        }
+
+        public long RunModalForWindow(NSWindow window)
+        {
+            var session = new ModalSession { Window = window };
+            lock (modalSessions)
+            {
+                modalSessions.Push(session);
+            }
+
+            try
+            {
+                window.MakeKeyAndOrderFront(this);
+                Pump(() => session.Stopped || terminated);
+            }
+            finally
+            {
+                lock (modalSessions)
+                {
+                    modalSessions.Pop();
+                }
+            }
+
+            return session.Response;
+        }
+
+        public void StopModal() => StopModalWithCode(-1000);
+
+        public void StopModalWithCode(long returnCode)
+        {
+            lock (modalSessions)
+            {
+                if (modalSessions.Count > 0)
+                {
+                    modalSessions.Peek().Response = returnCode;
+                    modalSessions.Peek().Stopped = true;
+                }
+            }
+
+            queue.Add(() => { });
+        }
+
+        public void ActivateIgnoringOtherApps(bool flag) { }
+
+        /// <summary>Calls the [Action]/[Export] method for the selector on the target, or along key window's
+        /// controller, key window and application delegate when no target is given.</summary>
+        public bool SendAction(Selector action, NSObject target, NSObject sender)
+        {
+            foreach (var receiver in target != null ? new NSObject[] { target } : new NSObject[] { KeyWindow?.WindowController, KeyWindow, Delegate, this })
+            {
+                for (var type = receiver?.GetType(); type != null; type = type.BaseType)
+                {
+                    var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(m => m.GetCustomAttributes<ExportAttribute>(true).Any(a => a.Selector == action.Name));
+                    if (method != null)
+                    {
+                        method.Invoke(receiver, method.GetParameters().Length == 1 ? new object[] { sender } : null);
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        internal void Show(NSWindow window, string screenLine)
+        {
+            lock (windows)
+            {
+                if (windows.Remove(window))
+                {
+                    windows.Add(window);
+                    return;
+                }
+
+                windows.Add(window);
+            }
+
+            Console.WriteLine(screenLine ?? "[window] " + window.Title);
+        }
+
+        internal void Hide(NSWindow window)
+        {
+            lock (windows)
+            {
+                windows.Remove(window);
+            }
+        }
+
+        internal static void RunOnMainLoop(Action action, bool wait)
+        {
+            if (mainThread == null || (wait && Thread.CurrentThread == mainThread))
+            {
+                action();
+                return;
+            }
+
+            if (!wait)
+            {
+                queue.Add(action);
+                return;
+            }
+
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                queue.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+
+            if (error != null)
+            {
+                throw new TargetInvocationException(error);
+            }
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            while (!done())
+            {
+                if (queue.TryTake(out var action, 100))
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine(ex);
+                    }
+                }
+            }
+        }
+
+        private static void ReadUserInput()
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                var title = line.Trim();
+                SharedApplication.BeginInvokeOnMainThread(() =>
+                    FindButtons(SharedApplication.KeyWindow?.ContentView).FirstOrDefault(b => b.Title == title)?.PerformClick(null));
+            }
+        }
+
+        private static IEnumerable<NSButton> FindButtons(NSView view) => view == null ? Enumerable.Empty<NSButton>()
+            : (view is NSButton button ? new[] { button } : Enumerable.Empty<NSButton>()).Concat(view.Subviews.SelectMany(FindButtons));
+
+        private class ModalSession
+        {
+            public NSWindow Window;
+            public volatile bool Stopped;
+            public long Response;
+        }
+
+        private class MainLoopContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => RunOnMainLoop(() => d(state), false);
+
+            public override void Send(SendOrPostCallback d, object state) => RunOnMainLoop(() => d(state), true);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+using System;
+
+namespace AppKit
+{
+    [Flags]
+    public enum NSEventModifierMask : ulong
+    {
+        ShiftKeyMask = 1 << 17,
+        ControlKeyMask = 1 << 18,
+        AlternateKeyMask = 1 << 19,
+        CommandKeyMask = 1 << 20,
+        DeviceIndependentModifierFlagsMask = 0xffff0000,
+    }
+}

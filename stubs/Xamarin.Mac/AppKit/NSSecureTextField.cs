@@ -1,0 +1,7 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+namespace AppKit
+{
+    public partial class NSSecureTextField : NSTextField
+    {
+    }
+}

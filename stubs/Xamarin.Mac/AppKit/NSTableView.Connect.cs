@@ -1,0 +1,141 @@
+// Stand-in part for macOS (Xamarin.Mac), added for fenlaNex.Connect.Mac: table view with data source and delegate,
+// pop-up button, button states (not drawn). A checkbox (NSButtonType.Switch) changes its state when clicked.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+
+namespace AppKit
+{
+    public enum NSCellStateValue
+    {
+        Mixed = -1,
+        Off = 0,
+        On = 1
+    }
+
+    public enum NSButtonType
+    {
+        MomentaryLightButton = 0,
+        PushOnPushOff = 1,
+        Toggle = 2,
+        Switch = 3,
+        Radio = 4,
+        MomentaryChange = 5,
+        OnOff = 6,
+        MomentaryPushIn = 7
+    }
+
+    public partial class NSButton
+    {
+        private bool toggles;
+
+        public NSCellStateValue State { get; set; }
+
+        /// <summary>For the xib: the button type by name, as SetButtonType.</summary>
+        public NSButtonType ButtonType
+        {
+            set => SetButtonType(value);
+        }
+
+        public void SetButtonType(NSButtonType type)
+        {
+            if (!toggles && (type == NSButtonType.Switch || type == NSButtonType.Radio || type == NSButtonType.Toggle || type == NSButtonType.PushOnPushOff || type == NSButtonType.OnOff))
+            {
+                toggles = true;
+                Activated += (sender, e) => State = State == NSCellStateValue.On ? NSCellStateValue.Off : NSCellStateValue.On;
+            }
+        }
+    }
+
+    public partial class NSPopUpButton : NSButton
+    {
+        private readonly List<string> itemTitles = new List<string>();
+        private int selectedIndex = -1;
+
+        public nint ItemCount => itemTitles.Count;
+
+        public string[] ItemTitles => itemTitles.ToArray();
+
+        public nint IndexOfSelectedItem => selectedIndex;
+
+        public string TitleOfSelectedItem => selectedIndex < 0 ? null : itemTitles[selectedIndex];
+
+        public void AddItem(string title)
+        {
+            itemTitles.Add(title);
+            if (selectedIndex < 0)
+            {
+                SelectItem(0);
+            }
+        }
+
+        public void AddItems(string[] itemTitles)
+        {
+            foreach (var title in itemTitles)
+            {
+                AddItem(title);
+            }
+        }
+
+        public void RemoveAllItems()
+        {
+            itemTitles.Clear();
+            selectedIndex = -1;
+            Title = "";
+        }
+
+        public void SelectItem(nint index)
+        {
+            selectedIndex = index >= 0 && index < itemTitles.Count ? (int)index : -1;
+            Title = TitleOfSelectedItem ?? "";
+        }
+
+        public void SelectItemWithTitle(string title) => SelectItem(itemTitles.IndexOf(title));
+    }
+
+    public partial class NSTableColumn : NSObject
+    {
+        public string Identifier { get; set; } = "";
+    }
+
+    /// <summary>Rows come from the data source; the views of the rows from the delegate's GetViewForItem.</summary>
+    public partial class NSTableView : NSControl
+    {
+        private readonly List<NSTableColumn> columns = new List<NSTableColumn> { new NSTableColumn() };
+
+        public NSTableViewDataSource DataSource { get; set; }
+
+        public NSTableViewDelegate Delegate { get; set; }
+
+        public nint SelectedRow { get; private set; } = -1;
+
+        public NSTableColumn[] TableColumns() => columns.ToArray();
+
+        public nint RowCount => DataSource?.GetRowCount(this) ?? 0;
+
+        public void ReloadData() { }
+
+        /// <summary>Selects the row as a click on it does, then raises Activated.</summary>
+        public void SelectRow(nint row, bool byExtendingSelection)
+        {
+            SelectedRow = row >= 0 && row < RowCount ? row : -1;
+            Delegate?.SelectionDidChange(NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this));
+            PerformClick(this);
+        }
+
+        public NSView GetView(nint column, nint row, bool makeIfNecessary) => Delegate?.GetViewForItem(this, columns[(int)column], row);
+    }
+
+    public partial class NSTableViewDataSource : NSObject
+    {
+        public virtual nint GetRowCount(NSTableView tableView) => 0;
+    }
+
+    public partial class NSTableViewDelegate : NSObject
+    {
+        public virtual NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
+
+        public virtual void SelectionDidChange(NSNotification notification) { }
+    }
+}

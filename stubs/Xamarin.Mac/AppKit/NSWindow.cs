@@ -1,0 +1,56 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+using System;
+using Foundation;
+
+namespace AppKit
+{
+    public partial class NSWindow : NSResponder
+    {
+        internal string ScreenLine;
+
+        public NSWindow() : this(IntPtr.Zero) { }
+
+        public NSWindow(IntPtr handle) : base(handle)
+        {
+            ContentView = new NSView { OwnerWindow = this };
+        }
+
+        public NSWindow(NSCoder coder) : this(IntPtr.Zero) { }
+
+        public string Title { get; set; } = "";
+
+        public NSView ContentView { get; set; }
+
+        public NSWindowController WindowController { get; set; }
+
+        public bool IsVisible => Array.IndexOf(NSApplication.SharedApplication.Windows, this) >= 0;
+
+        public bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
+
+        public NSObjectPredicate WindowShouldClose { get; set; }
+
+        /// <summary>Raised with the NSWindowWillCloseNotification as sender.</summary>
+        public event EventHandler WillClose;
+
+        public void MakeKeyAndOrderFront(NSObject sender) => NSApplication.SharedApplication.Show(this, ScreenLine);
+
+        public void OrderFront(NSObject sender) => MakeKeyAndOrderFront(sender);
+
+        public void OrderOut(NSObject sender) => NSApplication.SharedApplication.Hide(this);
+
+        public void Close()
+        {
+            WillClose?.Invoke(NSNotification.FromName("NSWindowWillCloseNotification", this), EventArgs.Empty);
+            NSApplication.SharedApplication.Hide(this);
+        }
+
+        /// <summary>The close button: asks WindowShouldClose first.</summary>
+        public void PerformClose(NSObject sender)
+        {
+            if (WindowShouldClose?.Invoke(this) ?? true)
+            {
+                Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+namespace Foundation
+{
+    public enum NSStringEncoding : ulong
+    {
+        ASCIIStringEncoding = 1,
+        UTF8 = 4,
+        Unicode = 10,
+    }
+}
