@@ -26,6 +26,7 @@ using fenlaNex.Connect.Mac.Settings;
 using fenlaNex.Connect.Mac.Update;
 using fenlaNex.Core.Api.V2.Request.Order.Prepare;
 using Zenlabex.Client.License;
+using Zenlabex.Client.Mac;
 using Zenlabex.Client.Mac.Forms;
 using log4net;
 using log4net.Appender;
@@ -471,7 +472,7 @@ namespace fenlaNex.Connect.Mac
             // covered by the licence can be used.
             PluginInvoker.SetAllowedComponents(license.Components);
 
-            var pluginLoader = new PluginLoader();
+            var pluginLoader = new PluginLoader(pluginManager);
 
             pluginLoader.ImportDataReady += HandleImportDataReadyEvent;
             pluginLoader.TransformDataReady += (sender, data) =>

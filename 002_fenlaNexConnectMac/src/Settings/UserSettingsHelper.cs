@@ -54,7 +54,7 @@ namespace fenlaNex.Connect.Mac.Settings
 
         public void LoadPluginConfiguration(IPluginCommon plugin)
         {
-            if ((plugin.Capabilities & FunctionalCapabilities.HasSettings) != 0) {
+            if ((plugin.Capabilities & PluginCapabilities.HasSettings) != 0) {
                 string configurationKey = GetPluginConfigurationKey (plugin);
                 var pluginConfiguration = userDefaults.DictionaryForKey (configurationKey);
 
@@ -68,7 +68,7 @@ namespace fenlaNex.Connect.Mac.Settings
         {
             // Both capability tests need only the HasSettings bit, so other capability flags on
             // the plugin never change the outcome.
-            if ((plugin.Capabilities & FunctionalCapabilities.HasSettings) == FunctionalCapabilities.HasSettings) {
+            if ((plugin.Capabilities & PluginCapabilities.HasSettings) == PluginCapabilities.HasSettings) {
                 IDictionary<string, string> configuration = plugin.GetConfiguration ();
                 String configurationKey = GetPluginConfigurationKey (plugin);
                 userDefaults.SavePluginConfiguration(configuration,configurationKey);
@@ -77,7 +77,7 @@ namespace fenlaNex.Connect.Mac.Settings
 
         public void StorePluginRuntimeSetting(IPluginCommon plugin, string key, string value)
 		{
-			if ((plugin.Capabilities & FunctionalCapabilities.HasSettings) == FunctionalCapabilities.HasSettings) {
+			if ((plugin.Capabilities & PluginCapabilities.HasSettings) == PluginCapabilities.HasSettings) {
 				IDictionary<string, string> configuration = plugin.GetConfiguration ();
 				// Writing into the dictionary GetConfiguration returned and saving it stores the
 				// runtime value beside the plugin's own settings under the same key.
@@ -90,7 +90,7 @@ namespace fenlaNex.Connect.Mac.Settings
         public string LoadPluginRuntimeSetting(IPluginCommon plugin, string key)
         {
             string value = string.Empty;
-            if ((plugin.Capabilities & FunctionalCapabilities.HasSettings) != 0) {
+            if ((plugin.Capabilities & PluginCapabilities.HasSettings) != 0) {
                 string configurationKey = GetPluginConfigurationKey (plugin);
                 var pluginConfiguration = userDefaults.DictionaryForKey (configurationKey);
                 // TryGetValue sets value to null when the key is absent, so the empty-string

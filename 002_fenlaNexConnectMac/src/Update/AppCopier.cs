@@ -22,8 +22,8 @@ namespace fenlaNex.Connect.Mac.Update {
         }
 
         private static bool CopyDirectory(string sourcePath, string destinationPath) {
-            sourcePath = sourcePath.EndsWith(Path.DirectorySeparatorChar) ? sourcePath : sourcePath + Path.DirectorySeparatorChar;
-            destinationPath = destinationPath.EndsWith(Path.DirectorySeparatorChar) ? destinationPath : destinationPath + Path.DirectorySeparatorChar;
+            sourcePath = sourcePath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? sourcePath : sourcePath + Path.DirectorySeparatorChar;
+            destinationPath = destinationPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? destinationPath : destinationPath + Path.DirectorySeparatorChar;
             try {
                 if (Directory.Exists(sourcePath)) {
                     if (!Directory.Exists(destinationPath)) {

@@ -1,6 +1,7 @@
 using AppKit;
 using Foundation;
 using Zenlabex.Client.License;
+using Zenlabex.Client.Mac;
 using Zenlabex.Client.Mac.Forms;
 using fenlaNex.Connect.App;
 using fenlaNex.Connect.App.Update;

@@ -1,6 +1,7 @@
 using AppKit;
 
 using Foundation;
+using Zenlabex.Client.Mac;
 
 using System;
 using System.CodeDom.Compiler;

@@ -1,0 +1,10 @@
+using System;
+using AppKit;
+
+namespace fenlaNex.Connect.Mac
+{
+    public class AdditionalMenuItemsEventArgs : EventArgs
+    {
+        public NSMenuItem[] Items { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace fenlaNex.Connect.App
+{
+    public enum AccountTypeHandlingMode
+    {
+        FromInsuranceData = 0,
+        Fixed = 1
+    }
+}

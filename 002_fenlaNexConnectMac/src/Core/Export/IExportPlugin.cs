@@ -1,0 +1,7 @@
+namespace fenlaNex.Connect.Core.Export
+{
+    public interface IExportPlugin : IPluginCommon
+    {
+        void Export(string data);
+    }
+}

@@ -1,0 +1,6 @@
+namespace fenlaNex.Connect.Core.Standalone
+{
+    public interface IStandalonePlugin : IPluginCommon
+    {
+    }
+}
