@@ -16,5 +16,19 @@ namespace Zenlabex.Client.Mac
                 alert.RunModal();
             }
         }
+
+        public static bool ShowOkCancelWarningDialog(string infoText)
+        {
+            using (var alert = new NSAlert())
+            {
+                alert.AlertStyle = NSAlertStyle.Warning;
+                alert.MessageText = "Warnung";
+                alert.InformativeText = infoText;
+                alert.AddButton("Ok");
+                alert.AddButton("Abbrechen");
+
+                return alert.RunModal() == (long)NSAlertButtonReturn.First;
+            }
+        }
     }
 }
