@@ -16,10 +16,18 @@ namespace Telvenor.SmartCardManager.Tests
     /// </summary>
     public class RuleTests
     {
-        [Fact]
-        public void PinBlockIsFormat2()
+        [Theory]
+        [InlineData("123456", "26 12 34 56 FF FF FF FF")]
+        [InlineData("12345", "25 12 34 5F FF FF FF FF")]
+        public void PinBlockIsFormat2(string pin, string block)
         {
-            Assert.Equal("26 12 34 56 FF FF FF FF", SCUtils.ToHexString(SCUtils.GetFormat2PIN("123456")));
+            Assert.Equal(block, SCUtils.ToHexString(SCUtils.GetFormat2PIN(pin)));
+        }
+
+        [Fact]
+        public void PinBlockRefusesTooShortPin()
+        {
+            Assert.Throws<System.ArgumentException>(() => SCUtils.GetFormat2PIN("123"));
         }
 
         [Theory]

@@ -82,7 +82,7 @@ namespace Telvenor.SmartCardManager.Utils
         /// </summary>
         public static Byte[] GetFormat2PIN(String pin)
         {
-            if (pin.Length < 4 && pin.Length > 12)
+            if (pin.Length < 4 || pin.Length > 12)
             {
                 throw new ArgumentException("Wrong PIN length", "pin");
             }
@@ -112,10 +112,10 @@ namespace Telvenor.SmartCardManager.Utils
             // Two digits are packed per byte, high nibble first, so "1234" gives 24 12 34 FF FF FF
             // FF FF. Each character is taken as its offset from '0', so only the digits 0 to 9
             // give valid nibbles.
-            for (int i = 0; i < charArr.Length - 1; i += 2)
+            for (int i = 0; i < charArr.Length; i += 2)
             {
                 byte b1 = (byte)(charArr[i   ] - '0'); // PIN[0] -> 0x03,  '0' corresponds to 48 == '0' - '0' == binary 0x00
-                byte b2 = (byte)(charArr[i+ 1] - '0'); // PIN[1] -> 0x00
+                byte b2 = (byte)(i + 1 < charArr.Length ? charArr[i+ 1] - '0' : 0x0F); // PIN[1] -> 0x00, odd length: F pad
                 pinArr[pos_] = (byte)((b1 << 4) | b2); // 0x30
                 pos_++;
             }
