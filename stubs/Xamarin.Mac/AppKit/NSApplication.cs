@@ -84,6 +84,11 @@ namespace AppKit
 
         public long RunModalForWindow(NSWindow window)
         {
+            if (mainThread == null)
+            {
+                Init();
+            }
+
             var session = new ModalSession { Window = window };
             lock (modalSessions)
             {
