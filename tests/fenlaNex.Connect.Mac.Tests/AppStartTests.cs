@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using fenlaNex.Connect.Mac.Plugins;
@@ -37,13 +38,19 @@ namespace fenlaNex.Connect.Mac.Tests
             {
                 subscriber.Connect(new PluginInvoker().AppendClientHash("ipc://myIpcConnectionFor"));
                 subscriber.SubscribeToAnyTopic();
-                using (var app = new AppProcess(AppProcess.NewHome(), "-trigger abc 4711 Muster"))
+                // The publisher waits 500 ms for subscribers after its bind; a late connect misses the message, so up to three starts.
+                var hash = Guid.NewGuid().ToString("N");
+                List<string> frames = null;
+                for (var i = 0; i < 3 && frames?[0] != hash; i++)
                 {
-                    System.Collections.Generic.List<string> frames = null;
-                    Assert.True(subscriber.TryReceiveMultipartStrings(TimeSpan.FromSeconds(30), ref frames));
-                    Assert.Equal(new[] { "abc", "4711", "Muster", "go!" }, frames);
-                    Assert.True(app.Ended());
+                    using (var app = new AppProcess(AppProcess.NewHome(), $"-trigger {hash} 4711 Muster"))
+                    {
+                        subscriber.TryReceiveMultipartStrings(TimeSpan.FromSeconds(10), ref frames);
+                        Assert.True(app.Ended());
+                    }
                 }
+
+                Assert.Equal(new[] { hash, "4711", "Muster", "go!" }, frames);
             }
         }
 

@@ -14,6 +14,10 @@ namespace fenlaNex.Connect.App
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(LicenseChecker));
 
+        // Die erste Prüfung kurz nach dem Start, danach stündlich.
+        private static readonly TimeSpan FirstCheckDelay = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan CheckInterval = TimeSpan.FromHours(1);
+
         private readonly PluginInvokerBase pluginInvoker;
         private readonly LicenseManager licenseManager;
         private Timer timer;
@@ -23,10 +27,6 @@ namespace fenlaNex.Connect.App
             this.pluginInvoker = pluginInvoker;
             this.licenseManager = licenseManager;
         }
-
-        public TimeSpan FirstCheckDelay { get; set; } = TimeSpan.FromSeconds(5);
-
-        public TimeSpan CheckInterval { get; set; } = TimeSpan.FromHours(1);
 
         public void BeginPeriodicalLicenseCheck()
         {

@@ -10,20 +10,9 @@ namespace AppKit
     {
         private readonly List<NSMenuItem> items = new List<NSMenuItem>();
 
-        public NSMenu() { }
-
-        public NSMenu(string title)
-        {
-            Title = title;
-        }
-
-        public string Title { get; set; } = "";
-
         public NSMenuDelegate Delegate { get; set; }
 
         public NSMenuItem[] Items => items.ToArray();
-
-        public nint Count => items.Count;
 
         public void AddItem(NSMenuItem newItem)
         {
@@ -32,8 +21,6 @@ namespace AppKit
         }
 
         public void RemoveAllItems() => items.Clear();
-
-        public NSMenuItem ItemAt(nint index) => items[(int)index];
 
         public void PerformActionForItem(nint index) => items[(int)index].PerformAction();
     }

@@ -53,10 +53,6 @@ namespace AppKit
         private readonly List<string> itemTitles = new List<string>();
         private int selectedIndex = -1;
 
-        public nint ItemCount => itemTitles.Count;
-
-        public string[] ItemTitles => itemTitles.ToArray();
-
         public nint IndexOfSelectedItem => selectedIndex;
 
         public string TitleOfSelectedItem => selectedIndex < 0 ? null : itemTitles[selectedIndex];
@@ -90,8 +86,6 @@ namespace AppKit
             selectedIndex = index >= 0 && index < itemTitles.Count ? (int)index : -1;
             Title = TitleOfSelectedItem ?? "";
         }
-
-        public void SelectItemWithTitle(string title) => SelectItem(itemTitles.IndexOf(title));
     }
 
     public partial class NSTableColumn : NSObject
@@ -110,11 +104,7 @@ namespace AppKit
 
         public nint SelectedRow { get; private set; } = -1;
 
-        public NSTableColumn[] TableColumns() => columns.ToArray();
-
-        public nint RowCount => DataSource?.GetRowCount(this) ?? 0;
-
-        public void ReloadData() { }
+        private nint RowCount => DataSource?.GetRowCount(this) ?? 0;
 
         /// <summary>Selects the row as a click on it does, then raises Activated.</summary>
         public void SelectRow(nint row, bool byExtendingSelection)
