@@ -120,7 +120,7 @@ namespace fenlaNex.Connect.Mac.Update
 
                 var appFileName = AssemblyAttributeProvider.Title + ".app";
 
-                var appFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), appFileName);
+                var appFilePath = Directory.GetParent(Path.GetDirectoryName(typeof(UpdateHelper).Assembly.Location)).Parent.FullName;
 
                 if (Directory.Exists(appFilePath)) {
                     BackupExistingVersion(appFilePath, productName);
@@ -142,7 +142,7 @@ namespace fenlaNex.Connect.Mac.Update
 
                 // aktueller executable path
 
-                string executablePath = Process.GetCurrentProcess().MainModule.FileName;
+                string executablePath = typeof(UpdateHelper).Assembly.Location;
 
                 string applicationPath = Path.GetDirectoryName(executablePath);
                 applicationPath = Directory.GetParent(applicationPath).Parent.FullName;

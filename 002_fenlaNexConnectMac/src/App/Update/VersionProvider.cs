@@ -1,3 +1,5 @@
+using Foundation;
+
 namespace fenlaNex.Connect.App.Update
 {
     public static class VersionProvider
@@ -5,7 +7,8 @@ namespace fenlaNex.Connect.App.Update
         /// <summary>Liefert die Version aus der Info.plist eines App-Bundles.</summary>
         public static string GetVersionByPropertyList(string propertyListPath)
         {
-            return null;
+            var propertyList = NSDictionary.FromFile(propertyListPath);
+            return (propertyList?["CFBundleShortVersionString"] ?? propertyList?["CFBundleVersion"])?.ToString();
         }
     }
 }
