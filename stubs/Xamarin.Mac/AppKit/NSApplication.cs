@@ -51,13 +51,13 @@ namespace AppKit
                 Init();
             }
 
+            new Thread(ReadUserInput) { IsBackground = true }.Start();
             var mainNib = NSBundle.MainBundle.ObjectForInfoDictionary("NSMainNibFile")?.ToString();
             if (!string.IsNullOrEmpty(mainNib))
             {
                 new NSNib(mainNib, NSBundle.MainBundle).InstantiateNibWithOwner(SharedApplication, out _);
             }
 
-            new Thread(ReadUserInput) { IsBackground = true }.Start();
             SharedApplication.BeginInvokeOnMainThread(() =>
                 SharedApplication.Delegate?.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", SharedApplication)));
             SharedApplication.Run();

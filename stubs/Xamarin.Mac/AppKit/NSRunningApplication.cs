@@ -28,8 +28,28 @@ namespace AppKit
                 return new NSRunningApplication[0];
             }
 
-            return Directory.GetFiles(folder).Select(Path.GetFileName).Where(f => int.TryParse(f, out _)).Select(int.Parse)
-                .Where(pid => Directory.Exists("/proc/" + pid)).Select(pid => new NSRunningApplication(bundleIdentifier, pid)).ToArray();
+            return Directory.GetFiles(folder).Where(IsLive).Select(f => new NSRunningApplication(bundleIdentifier, int.Parse(Path.GetFileName(f)))).ToArray();
+        }
+
+        /// <summary>The pid still runs the program (exe name) recorded in the file (pids are reused); files of ended programs are removed.</summary>
+        private static bool IsLive(string file)
+        {
+            try
+            {
+                var commandLine = "/proc/" + Path.GetFileName(file) + "/cmdline";
+                if (File.Exists(commandLine) && File.ReadAllText(commandLine).Contains(File.ReadAllText(file)))
+                {
+                    return true;
+                }
+
+                File.Delete(file);
+            }
+            catch (IOException)
+            {
+                // ended meanwhile, its file removed by another instance
+            }
+
+            return false;
         }
 
         internal static void RegisterCurrent()
@@ -42,7 +62,7 @@ namespace AppKit
 
             var file = Path.Combine(Folder(bundleIdentifier), NSProcessInfo.ProcessInfo.ProcessIdentifier.ToString());
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, string.Join(" ", NSProcessInfo.ProcessInfo.Arguments));
+            File.WriteAllText(file, Path.GetFileName(NSProcessInfo.ProcessInfo.Arguments[0]));
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(file);
         }
 
