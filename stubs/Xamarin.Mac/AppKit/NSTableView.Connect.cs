@@ -1,5 +1,6 @@
 // Stand-in part for macOS (Xamarin.Mac), added for fenlaNex.Connect.Mac: table view with data source and delegate,
-// pop-up button, button states (not drawn). A checkbox (NSButtonType.Switch) changes its state when clicked.
+// pop-up button, button states (not drawn). A checkbox (NSButtonType.Switch) changes its state when clicked; a click
+// on a pop-up button (titled with its selected item) chooses the next item, as picking it from the pop-up menu.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,6 +53,11 @@ namespace AppKit
     {
         private readonly List<string> itemTitles = new List<string>();
         private int selectedIndex = -1;
+
+        public NSPopUpButton()
+        {
+            Activated += (sender, e) => SelectItem(itemTitles.Count == 0 ? -1 : (selectedIndex + 1) % itemTitles.Count);
+        }
 
         public nint IndexOfSelectedItem => selectedIndex;
 
