@@ -118,6 +118,25 @@ namespace Zenlabex.Client.Mac.Tests
             Assert.False(Cancel());
         }
 
+        [Fact]
+        public void CommandVPastesIntoTheFieldBeingEdited()
+        {
+            Click("BtnNext");
+            var key = Guid.NewGuid().ToString();
+            var keyField = Outlet<NSTextField>("LoginDataKeyTextField");
+            OnMain(() =>
+            {
+                NSPasteboard.GeneralPasteboard.ClearContents();
+                NSPasteboard.GeneralPasteboard.SetStringForType(key, NSPasteboard.NSPasteboardTypeString);
+                window.MakeFirstResponder(keyField);
+                App.SendEvent(NSEvent.KeyEvent(NSEventType.KeyDown, NSEventModifierMask.CommandKeyMask, "v", 9));
+                return 0;
+            });
+
+            Assert.Equal(key, OnMain(() => keyField.StringValue));
+            Assert.False(Cancel());
+        }
+
         public void Dispose()
         {
             for (var i = 0; i < 5 && OnMain(() => App.ModalWindow) is NSWindow open; i++)

@@ -129,6 +129,36 @@ namespace AppKit
 
         public void ActivateIgnoringOtherApps(bool flag) { }
 
+        /// <summary>Dispatches an event as the current event. A key down goes to the key window's first responder;
+        /// for a text field the field editor finds no command for the key (key equivalents such as Cmd+V are not
+        /// bound without an Edit menu) and asks the field's delegate with "noop:" (DoCommandBySelector); typing
+        /// itself is not played.</summary>
+        public void SendEvent(NSEvent theEvent)
+        {
+            CurrentEvent = theEvent;
+            try
+            {
+                var responder = KeyWindow?.FirstResponder;
+                if (theEvent.Type != NSEventType.KeyDown || responder == null)
+                {
+                    return;
+                }
+
+                if (responder is NSTextField field)
+                {
+                    field.Delegate?.DoCommandBySelector(field, null, new Selector("noop:"));
+                }
+                else
+                {
+                    responder.KeyDown(theEvent);
+                }
+            }
+            finally
+            {
+                CurrentEvent = null;
+            }
+        }
+
         /// <summary>Calls the [Action]/[Export] method for the selector on the target, or along key window's
         /// controller, key window and application delegate when no target is given.</summary>
         public bool SendAction(Selector action, NSObject target, NSObject sender)

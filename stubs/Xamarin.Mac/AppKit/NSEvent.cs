@@ -5,10 +5,16 @@ namespace AppKit
 {
     public partial class NSEvent : NSObject
     {
-        public ushort KeyCode { get; internal set; }
+        public NSEventType Type { get; private set; }
 
-        public NSEventModifierMask ModifierFlags { get; internal set; }
+        public ushort KeyCode { get; private set; }
 
-        public string Characters { get; internal set; }
+        public NSEventModifierMask ModifierFlags { get; private set; }
+
+        public string Characters { get; private set; }
+
+        /// <summary>A key event (without the window location, time and graphics context of AppKit's factory).</summary>
+        public static NSEvent KeyEvent(NSEventType type, NSEventModifierMask flags, string characters, ushort code) =>
+            new NSEvent { Type = type, ModifierFlags = flags, Characters = characters, KeyCode = code };
     }
 }

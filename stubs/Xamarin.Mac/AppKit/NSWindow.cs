@@ -29,6 +29,14 @@ namespace AppKit
 
         public NSObjectPredicate WindowShouldClose { get; set; }
 
+        public NSResponder FirstResponder { get; private set; }
+
+        public bool MakeFirstResponder(NSResponder responder)
+        {
+            FirstResponder = responder;
+            return true;
+        }
+
         /// <summary>Raised with the NSWindowWillCloseNotification as sender.</summary>
         public event EventHandler WillClose;
 

@@ -1,0 +1,9 @@
+// Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
+namespace AppKit
+{
+    public enum NSEventType : ulong
+    {
+        KeyDown = 10,
+        KeyUp = 11,
+    }
+}
