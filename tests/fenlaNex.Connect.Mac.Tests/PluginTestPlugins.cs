@@ -49,6 +49,6 @@ namespace fenlaNex.Connect.Mac.Tests
 
     public class TestStandalone : TestPlugin, IStandalonePlugin
     {
-        public override PluginCapabilities Capabilities => PluginCapabilities.None;
+        public override PluginCapabilities Capabilities => PluginCapabilities.Configuration;
     }
 }

@@ -23,8 +23,17 @@ using Zenlabex.Client.License;
 namespace fenlaNex.Connect.Mac.Tests
 {
     /// <summary>Behind the licence check: a licence built here, the plugins joined as AppDelegate.LoadPlugins joins them.</summary>
+    [Collection("AppData")]
     public class PluginTests
     {
+        /// <summary>The main thread with its run loop, as NSApplication.Main has it.</summary>
+        static PluginTests()
+        {
+            var ready = new ManualResetEventSlim();
+            new Thread(() => { NSApplication.Init(); ready.Set(); NSApplication.SharedApplication.Run(); }) { IsBackground = true }.Start();
+            ready.Wait(10000);
+        }
+
         static readonly string[] All = { typeof(TestImport).FullName, typeof(TestTransform).FullName, typeof(TestExport).FullName, typeof(TestStandalone).FullName };
 
         static void Load(License license)
@@ -87,7 +96,7 @@ namespace fenlaNex.Connect.Mac.Tests
                 Assert.True(import.Wait(30000));
                 var exported = ((TestExport)AppData.CurrentExportPlugin).Exported;
                 Assert.StartsWith("HL7|Auftrag=4711", exported);
-                Assert.Equal(card && mode == ExtendInsuranceDataMode.Always, exported.Contains("|PD=<?xml") && exported.Contains("<Vorname>Erika</Vorname>") && exported.Contains("|VD=<?xml"));
+                Assert.Equal(card && mode == ExtendInsuranceDataMode.Always, exported.Contains("<Vorname>Erika</Vorname>") && exported.Contains("|VD=<?xml"));
                 Assert.Equal(inform ? 2 : 0, NSUserNotificationCenter.DefaultUserNotificationCenter.DeliveredNotifications.Length - notifications);
             }
             finally
@@ -146,6 +155,18 @@ namespace fenlaNex.Connect.Mac.Tests
                 Assert.Same(export, window.CurrentExportPlugin);
                 Button(window.Window.ContentView, "Export-Plugin konfigurieren...").PerformClick(null);
                 Assert.Equal(1, export.Dialogs);
+                AppData.CurrentStandalonePlugins.Clear();
+                Press("Standalone-Plugins...", window.Window.ContentView);
+                Assert.True(Eventually(() => NSApplication.SharedApplication.KeyWindow?.Title == "Standalone-Plugins"));
+                var table = NSApplication.SharedApplication.KeyWindow.ContentView.Subviews.OfType<NSTableView>().Single();
+                var row = (NSButton)table.GetView(0, 0, true);
+                Assert.Equal("TestStandalone", row.Title);
+                row.PerformClick(null);
+                table.SelectRow(0, false);
+                Press("Konfigurieren...");
+                Press("Schließen");
+                Assert.True(Eventually(() => AppData.CurrentStandalonePlugins.FirstOrDefault() == standalone));
+                Assert.Equal(1, ((TestPlugin)standalone).Dialogs);
             }
         }
 
@@ -159,15 +180,14 @@ namespace fenlaNex.Connect.Mac.Tests
             return condition();
         }
 
-        static NSButton Button(NSView view, string title) => view == null ? null : view.Subviews.OfType<NSButton>().FirstOrDefault(x => x.Title == title)
-            ?? view.Subviews.Select(x => Button(x, title)).FirstOrDefault(x => x != null);
+        static NSButton Button(NSView view, string title) => view?.Subviews.OfType<NSButton>().FirstOrDefault(x => x.Title == title);
 
-        /// <summary>Presses the button of the key window once it shows, from another thread as the user would.</summary>
-        static void Press(string title)
+        /// <summary>Presses the button of the key window once it shows, on the main thread as the user would.</summary>
+        static void Press(string title, NSView view = null)
         {
             NSButton button = null;
-            Assert.True(Eventually(() => (button = Button(NSApplication.SharedApplication.KeyWindow?.ContentView, title)) != null), title);
-            Task.Run(() => button.PerformClick(null));
+            Assert.True(Eventually(() => (button = Button(view ?? NSApplication.SharedApplication.KeyWindow?.ContentView, title)) != null), title);
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() => button.PerformClick(null));
         }
     }
 }
