@@ -10,7 +10,7 @@ using fenlaNex.Connect.Core.Transform;
 namespace fenlaNex.Connect.Mac.Tests
 {
     /// <summary>Plugins of the tests' own, found in this assembly by DirectoryPluginSource.</summary>
-    public abstract class TestPlugin : IPluginCommon, IDisposable
+    public abstract class TestPlugin : IPluginCommon
     {
         public string Name => GetType().Name;
         public virtual PluginCapabilities Capabilities => PluginCapabilities.Configuration | PluginCapabilities.MenuItems | PluginCapabilities.HasSettings;

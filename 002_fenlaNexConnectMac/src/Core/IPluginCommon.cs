@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 
 namespace fenlaNex.Connect.Core
 {
-    public interface IPluginCommon
+    /// <summary>Die Anwendung gibt jedes geladene Plugin beim Beenden mit Dispose frei.</summary>
+    public interface IPluginCommon : IDisposable
     {
         string Name { get; }
 

@@ -21,14 +21,16 @@ namespace fenlaNex.Connect.Mac.Plugins
             this.searchPattern = searchPattern;
         }
 
+        /// <summary>Ein relatives Verzeichnis gilt vom Verzeichnis der Anwendung aus.</summary>
         public IEnumerable<Type> GetPluginTypes()
         {
-            if (!Directory.Exists(directory))
+            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, directory);
+            if (!Directory.Exists(path))
             {
                 return Enumerable.Empty<Type>();
             }
 
-            return Directory.GetFiles(directory, searchPattern)
+            return Directory.GetFiles(path, searchPattern)
                 .Select(Assembly.LoadFrom)
                 .SelectMany(assembly => assembly.GetTypes())
                 .Where(type => typeof(IPluginCommon).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
