@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using AppKit;
 using Foundation;
 
@@ -14,6 +15,7 @@ namespace Zenlabex.Client.Mac.Tests
     /// and the licence-server stand-in on a free port of this machine.</summary>
     public sealed class StandIns : IDisposable
     {
+        private static readonly Thread mainThread;
         private readonly Process server;
 
         static StandIns()
@@ -27,7 +29,8 @@ namespace Zenlabex.Client.Mac.Tests
             Environment.SetEnvironmentVariable("MACOS_STUBS_DIR", Path.Combine(dir.FullName, "stubs", "macos"));
             // as in the app, an exe is the entry assembly (xunit's AppDomain has none)
             AppDomain.CurrentDomain.ExecuteAssembly(typeof(StandIns).Assembly.Location);
-            new Thread(() => { NSApplication.Init(); NSApplication.SharedApplication.Run(); }) { IsBackground = true }.Start();
+            mainThread = new Thread(() => { NSApplication.Init(); NSApplication.SharedApplication.Run(); }) { IsBackground = true };
+            mainThread.Start();
         }
 
         public StandIns()
@@ -53,9 +56,18 @@ namespace Zenlabex.Client.Mac.Tests
 
         public static T OnMain<T>(Func<T> f)
         {
-            var result = default(T);
-            App.InvokeOnMainThread(() => result = f());
-            return result;
+            if (Thread.CurrentThread == mainThread)
+            {
+                return f();
+            }
+
+            var result = new TaskCompletionSource<T>();
+            App.BeginInvokeOnMainThread(() =>
+            {
+                try { result.SetResult(f()); }
+                catch (Exception ex) { result.SetException(ex); }
+            });
+            return result.Task.Wait(TimeSpan.FromSeconds(10)) ? result.Task.Result : throw new TimeoutException();
         }
 
         public static T WaitFor<T>(Func<T> f) where T : class
