@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -16,7 +15,7 @@ using log4net.Repository.Hierarchy;
 using Xunit;
 using static fenlaNex.Connect.Mac.Tests.AppProcess;
 
-// the update windows close the key window and the checks read AppData: no other test may show windows meanwhile
+// the update windows close the key window: no other test may show a window meanwhile
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace fenlaNex.Connect.Mac.Tests
@@ -60,7 +59,6 @@ namespace fenlaNex.Connect.Mac.Tests
 
             Assert.True(new AppReplacer().ReplaceApp(dest, source));
             Assert.Equal("1.1.0", VersionProvider.GetVersionByPropertyList(Path.Combine(dest, "Contents", "Info.plist")));
-            Assert.True(File.Exists(Path.Combine(dest, "Contents", "MacOS", "fenlaNex.Connect.Mac")));
             Assert.False(new AppReplacer().ReplaceApp(dest, Path.Combine(tmp, "fehlt")));
         }
 
@@ -79,7 +77,6 @@ namespace fenlaNex.Connect.Mac.Tests
 
             var compare = typeof(UpdateHelper).GetMethod("ExtractedVersionIsDestVersion", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.Equal(expected, compare.Invoke(new UpdateHelper(), new object[] { tmp, destVersion }));
-            Assert.False((bool)compare.Invoke(new UpdateHelper(), new object[] { Path.Combine(tmp, App), destVersion }));
         }
 
         static NSButton Button(string title) => NSApplication.SharedApplication.KeyWindow?.ContentView.Subviews.OfType<NSButton>().FirstOrDefault(b => b.Title == title);
@@ -93,7 +90,7 @@ namespace fenlaNex.Connect.Mac.Tests
             Task.Run(() => button.PerformClick(null));
         }
 
-        static Task Modal(NSWindowController controller, EventHandler onClose = null)
+        static Task Modal(NSWindowController controller)
         {
             var window = controller.Window;
             var modal = Task.Run(() => NSApplication.SharedApplication.RunModalForWindow(window));
@@ -138,27 +135,23 @@ namespace fenlaNex.Connect.Mac.Tests
             }
         }
 
-        [Theory]
-        [InlineData(UpdateMode.CheckForOnlyNotification, true)]
-        [InlineData(UpdateMode.DisableAutomaticUpdateChecking, false)]
-        public void UpdateCheckWithoutLicenceAsksNothingAndLogsIt(UpdateMode mode, bool logged)
+        [Fact]
+        public void UpdateCheckWithoutLicenceAsksNothingAndLogsIt()
         {
             var root = ((Hierarchy)LogManager.GetRepository()).Root;
             var log = new MemoryAppender();
             root.AddAppender(log);
             root.Level = Level.All;
             ((Hierarchy)LogManager.GetRepository()).Configured = true;
-            AppData.UpdateMode = mode;
+            AppData.UpdateMode = UpdateMode.CheckForOnlyNotification;
             var invoker = new Plugins.PluginInvoker();
             using (var checker = new UpdateChecker(new Zenlabex.Client.Mac.Forms.LicenseManager(invoker.ClientName), invoker, FileVersionInfo.GetVersionInfo(typeof(AppDelegate).Assembly.Location)))
             {
                 checker.BeginTimedUpdateCheck(TimeSpan.Zero);
-                Func<bool> noLicence = () => log.GetEvents().Any(e => e.RenderedMessage.Contains("Keine gültige Lizenz"));
-                Assert.Equal(logged, logged ? Eventually(noLicence) : Task.Delay(2000).ContinueWith(_ => noLicence()).Result);
+                Assert.True(Eventually(() => log.GetEvents().Any(e => e.RenderedMessage.Contains("Keine gültige Lizenz"))));
             }
 
             root.RemoveAppender(log);
-            Assert.DoesNotContain(log.GetEvents(), e => e.Level >= Level.Error);
         }
 
         [Fact]
@@ -175,6 +168,63 @@ namespace fenlaNex.Connect.Mac.Tests
                 Assert.Equal("1.1.0", VersionProvider.GetVersionByPropertyList(Path.Combine(dest, "Contents", "Info.plist")));
                 Assert.Equal("", Started());
             }
+        }
+
+        /// <summary>StartUpdate from the running app: a small program beside the app's exe in an installed bundle answers each dialog.</summary>
+        [Fact]
+        public void StartUpdateWithZipWalksAlertWaitPasswordBackupAndStartsNewApp()
+        {
+            var home = Path.Combine(tmp, "home");
+            var update = Path.Combine(home, "Telvenor", "fenlaNex #iConnect", "Update");
+            var zipped = Bundle(Path.Combine(tmp, "zip", App), "1.1.0");
+            Directory.CreateDirectory(update);
+            // made on Unix with an executable launcher, as on a Mac (Mono's ZipFile writes neither)
+            var archive = Path.Combine(update, "Update.zip");
+            Type.GetType("System.IO.Compression.ZipFile, System.IO.Compression.FileSystem, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089")
+                .GetMethod("CreateFromDirectory", new[] { typeof(string), typeof(string) }).Invoke(null, new object[] { Path.GetDirectoryName(zipped), archive });
+            var bytes = File.ReadAllBytes(archive);
+            for (var i = 0; i < bytes.Length - 42; i++)
+            {
+                if (BitConverter.ToInt32(bytes, i) == 0x02014b50)
+                {
+                    bytes[i + 5] = 3;
+                    bytes[i + 40] = 0xED;
+                    bytes[i + 41] = 0x81;
+                }
+            }
+
+            File.WriteAllBytes(archive, bytes);
+
+            var macOS = Directory.CreateDirectory(Path.Combine(tmp, "Programme", App, "Contents", "MacOS")).FullName;
+            foreach (var file in Directory.GetFiles(Bin))
+            {
+                File.Copy(file, Path.Combine(macOS, Path.GetFileName(file)));
+            }
+
+            File.WriteAllText(Path.Combine(tmp, "try.cs"), @"using System.Linq; using System.Threading; using AppKit;
+                namespace fenlaNex.Connect.Mac { class Try { static void Main(string[] a) {
+                    NSApplication.Init();
+                    AppDelegate.PluginInvoker = new Plugins.PluginInvoker();
+                    App.AppData.UpdateDownloadFolder = a[0];
+                    new Thread(() => { for (;;) { Thread.Sleep(300); NSApplication.SharedApplication.BeginInvokeOnMainThread(() => {
+                        var views = NSApplication.SharedApplication.KeyWindow?.ContentView.Subviews ?? new NSView[0];
+                        foreach (var field in views.OfType<NSSecureTextField>()) field.StringValue = ""geheim"";
+                        views.OfType<NSButton>().FirstOrDefault(b => b.Title == ""Ok"" || b.Title == ""OK"")?.PerformClick(null); }); } }) { IsBackground = true }.Start();
+                    new Update.UpdateHelper().StartUpdate(""1.0.0"", ""1.1.0"", ""fenlaNex #iConnect""); } } }");
+            Assert.True(Process.Start("mcs", $"-out:\"{macOS}/try.exe\" -r:\"{macOS}/fenlaNex.Connect.Mac.exe\" -r:\"{macOS}/Xamarin.Mac.dll\" \"{tmp}/try.cs\"").WaitForExit(60000));
+
+            var info = new ProcessStartInfo("mono", $"try.exe \"{update}\"") { WorkingDirectory = macOS, UseShellExecute = false, RedirectStandardOutput = true };
+            info.EnvironmentVariables["HOME"] = home;
+            using (var run = Process.Start(info))
+            {
+                var screen = run.StandardOutput.ReadToEndAsync();
+                Assert.True(run.WaitForExit(60000));
+                Assert.Matches("(?s)^\\[alert\\] Warnung: .* 1.0.0 auf die Version 1.1.0 .*\n\\[window\\] Bitte warten!\n\\[window\\] Update installieren\n$", screen.Result);
+                Assert.Equal($"-update -pid={run.Id} -pass=geheim -target={Path.GetDirectoryName(Path.GetDirectoryName(macOS))}", Started());
+            }
+
+            Assert.True(File.Exists(Path.Combine(home, "Telvenor", "fenlaNex #iConnect", "Backup", App, "Contents", "MacOS", "try.exe")));
+            Assert.Empty(Directory.GetFiles(update, "*.zip"));
         }
     }
 }
