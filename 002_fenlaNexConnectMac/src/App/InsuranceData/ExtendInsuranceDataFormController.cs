@@ -16,6 +16,14 @@ namespace fenlaNex.Connect.App.InsuranceData
 
         public IDictionary<string, string> InsuranceData { get; private set; }
 
+        public override void AwakeFromNib()
+        {
+            base.AwakeFromNib();
+
+            // Schließen des Fensters gilt wie "Ohne eGK fortfahren".
+            Window.WillClose += (sender, e) => NSApplication.SharedApplication.StopModal();
+        }
+
         [Action("btn_readClicked:")]
         void btn_readClicked(NSObject sender)
         {
