@@ -33,6 +33,12 @@ namespace fenlaNex.Connect.App.Update
             }
 
             var archivePath = Path.Combine(Environment.ExpandEnvironmentVariables(AppData.UpdateDownloadFolder), AssemblyAttributeProvider.Title + ".zip");
+            // Im Hintergrund wird ein schon geladenes Archiv nicht erneut geladen; PrepareAndStart prüft dessen Version.
+            if (updateMode != UpdateMode.Files && File.Exists(archivePath))
+            {
+                return;
+            }
+
             try
             {
                 licenseManager.DownloadUpdate(System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(UpdateDownloader).Assembly.Location).ProductName, archivePath);
