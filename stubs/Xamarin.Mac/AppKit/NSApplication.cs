@@ -25,8 +25,8 @@ namespace AppKit
 
         public NSApplicationDelegate Delegate { get; set; }
 
-        /// <summary>The event being handled; the stand-in has no event source, so it is null.</summary>
-        public NSEvent CurrentEvent { get; internal set; }
+        /// <summary>The event being dispatched by <see cref="SendEvent"/>, else null.</summary>
+        public NSEvent CurrentEvent { get; private set; }
 
         public NSWindow[] Windows { get { lock (windows) return windows.ToArray(); } }
 
@@ -71,6 +71,7 @@ namespace AppKit
                 Init();
             }
 
+            terminated = false;
             Pump(() => terminated);
             Delegate?.WillTerminate(NSNotification.FromName("NSApplicationWillTerminateNotification", this));
         }
