@@ -129,7 +129,7 @@ namespace Zenlabex.Client.Mac.Tests
                 NSPasteboard.GeneralPasteboard.ClearContents();
                 NSPasteboard.GeneralPasteboard.SetStringForType(key, NSPasteboard.NSPasteboardTypeString);
                 window.MakeFirstResponder(keyField);
-                App.SendEvent(NSEvent.KeyEvent(NSEventType.KeyDown, NSEventModifierMask.CommandKeyMask, "v", 9));
+                App.SendEvent(NSEvent.KeyEvent(NSEventType.KeyDown, NSEventModifierMask.CommandKeyMask, 9));
                 return 0;
             });
 

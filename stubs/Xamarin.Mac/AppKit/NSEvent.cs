@@ -11,10 +11,8 @@ namespace AppKit
 
         public NSEventModifierMask ModifierFlags { get; private set; }
 
-        public string Characters { get; private set; }
-
         /// <summary>A key event (without the window location, time and graphics context of AppKit's factory).</summary>
-        public static NSEvent KeyEvent(NSEventType type, NSEventModifierMask flags, string characters, ushort code) =>
-            new NSEvent { Type = type, ModifierFlags = flags, Characters = characters, KeyCode = code };
+        public static NSEvent KeyEvent(NSEventType type, NSEventModifierMask flags, ushort code) =>
+            new NSEvent { Type = type, ModifierFlags = flags, KeyCode = code };
     }
 }

@@ -4,6 +4,5 @@ namespace AppKit
     public enum NSEventType : ulong
     {
         KeyDown = 10,
-        KeyUp = 11,
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -8,8 +7,6 @@ namespace AppKit
     public partial class NSPasteboardItem : NSObject
     {
         internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
-
-        public string[] Types => Values.Keys.ToArray();
 
         public string GetStringForType(string type) => Values.TryGetValue(type, out var value) ? value : null;
     }

@@ -10,16 +10,6 @@ namespace AppKit
     /// (macos-stub-running/&lt;bundle identifier&gt;/&lt;pid&gt;), written by NSApplication.Init; only live pids count.</summary>
     public partial class NSRunningApplication : NSObject
     {
-        private NSRunningApplication(string bundleIdentifier, int processIdentifier)
-        {
-            BundleIdentifier = bundleIdentifier;
-            ProcessIdentifier = processIdentifier;
-        }
-
-        public string BundleIdentifier { get; }
-
-        public int ProcessIdentifier { get; }
-
         public static NSRunningApplication[] GetRunningApplications(string bundleIdentifier)
         {
             var folder = Folder(bundleIdentifier);
@@ -28,7 +18,7 @@ namespace AppKit
                 return new NSRunningApplication[0];
             }
 
-            return Directory.GetFiles(folder).Where(IsLive).Select(f => new NSRunningApplication(bundleIdentifier, int.Parse(Path.GetFileName(f)))).ToArray();
+            return Directory.GetFiles(folder).Where(IsLive).Select(f => new NSRunningApplication()).ToArray();
         }
 
         /// <summary>The pid still runs the program (exe name) recorded in the file (pids are reused); files of ended programs are removed.</summary>

@@ -8,8 +8,6 @@ namespace AppKit
     {
         public virtual void EditingBegan(NSNotification notification) { }
 
-        public virtual void EditingEnded(NSNotification notification) { }
-
         public virtual void Changed(NSNotification notification) { }
 
         public virtual bool DoCommandBySelector(NSControl control, NSTextView textView, Selector commandSelector) => false;

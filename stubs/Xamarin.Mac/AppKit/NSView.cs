@@ -8,7 +8,6 @@ namespace AppKit
     public partial class NSView : NSResponder
     {
         private readonly List<NSView> subviews = new List<NSView>();
-        internal NSWindow OwnerWindow;
 
         public NSView() { }
 
@@ -21,8 +20,6 @@ namespace AppKit
         public NSView Superview { get; private set; }
 
         public NSView[] Subviews => subviews.ToArray();
-
-        public NSWindow Window => OwnerWindow ?? Superview?.Window;
 
         public void AddSubview(NSView view)
         {

@@ -12,7 +12,7 @@ namespace AppKit
 
         public NSWindow(IntPtr handle) : base(handle)
         {
-            ContentView = new NSView { OwnerWindow = this };
+            ContentView = new NSView();
         }
 
         public NSWindow(NSCoder coder) : this(IntPtr.Zero) { }
@@ -22,10 +22,6 @@ namespace AppKit
         public NSView ContentView { get; set; }
 
         public NSWindowController WindowController { get; set; }
-
-        public bool IsVisible => Array.IndexOf(NSApplication.SharedApplication.Windows, this) >= 0;
-
-        public bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 
         public NSObjectPredicate WindowShouldClose { get; set; }
 
@@ -50,15 +46,6 @@ namespace AppKit
         {
             WillClose?.Invoke(NSNotification.FromName("NSWindowWillCloseNotification", this), EventArgs.Empty);
             NSApplication.SharedApplication.Hide(this);
-        }
-
-        /// <summary>The close button: asks WindowShouldClose first.</summary>
-        public void PerformClose(NSObject sender)
-        {
-            if (WindowShouldClose?.Invoke(this) ?? true)
-            {
-                Close();
-            }
         }
     }
 }

@@ -19,14 +19,7 @@ namespace AppKit
             WindowNibName = windowNibName;
         }
 
-        public NSWindowController(NSWindow window) : base(IntPtr.Zero)
-        {
-            Window = window;
-        }
-
         public string WindowNibName { get; }
-
-        public bool IsWindowLoaded => window != null;
 
         public NSWindow Window
         {

@@ -7,10 +7,6 @@ namespace Foundation
 
         public NSData(byte[] bytes) { this.bytes = bytes ?? new byte[0]; }
 
-        public ulong Length => (ulong)bytes.Length;
-
-        public static NSData FromArray(byte[] bytes) => new NSData((byte[])bytes.Clone());
-
         public byte[] ToArray() => (byte[])bytes.Clone();
     }
 }

@@ -29,10 +29,6 @@ namespace Foundation
 
         public NSObject[] Keys => Items.Keys.ToArray();
 
-        public NSObject[] Values => Items.Values.ToArray();
-
-        public ulong Count => (ulong)Items.Count;
-
         public override string Description => "{" + string.Join("; ", Items.Select(i => i.Key + " = " + i.Value.Description)) + "}";
 
         public override string ToString() => Description;

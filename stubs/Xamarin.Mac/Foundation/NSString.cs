@@ -11,8 +11,7 @@ namespace Foundation
 
         public static NSString FromData(NSData data, NSStringEncoding encoding)
         {
-            var e = encoding == NSStringEncoding.ASCIIStringEncoding ? Encoding.ASCII : encoding == NSStringEncoding.Unicode ? Encoding.Unicode : Encoding.UTF8;
-            return data == null ? null : new NSString(e.GetString(data.ToArray()));
+            return data == null ? null : new NSString(Encoding.UTF8.GetString(data.ToArray()));
         }
 
         public static implicit operator NSString(string s) => s == null ? null : new NSString(s);

@@ -3,8 +3,6 @@ namespace Foundation
 {
     public enum NSStringEncoding : ulong
     {
-        ASCIIStringEncoding = 1,
         UTF8 = 4,
-        Unicode = 10,
     }
 }

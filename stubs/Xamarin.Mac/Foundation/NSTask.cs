@@ -24,14 +24,6 @@ namespace Foundation
 
         public NSObject StandardOutput { get; set; }
 
-        public NSObject StandardError { get; set; }
-
-        public bool IsRunning => process != null && !process.HasExited;
-
-        public int ProcessIdentifier => process?.Id ?? 0;
-
-        public int TerminationStatus => process.ExitCode;
-
         public void Launch()
         {
             var arguments = string.Join(" ", (Arguments ?? new string[0]).Select(Quote));
@@ -40,7 +32,6 @@ namespace Foundation
                 UseShellExecute = false,
                 RedirectStandardInput = StandardInput is NSPipe,
                 RedirectStandardOutput = StandardOutput is NSPipe,
-                RedirectStandardError = StandardError is NSPipe,
             });
 
             if (StandardInput is NSPipe input)
@@ -52,16 +43,7 @@ namespace Foundation
             {
                 Background(() => output.CopyFrom(process.StandardOutput.BaseStream));
             }
-
-            if (StandardError is NSPipe error)
-            {
-                Background(() => error.CopyFrom(process.StandardError.BaseStream));
-            }
         }
-
-        public void WaitUntilExit() => process?.WaitForExit();
-
-        public void Terminate() => process?.Kill();
 
         private static void Background(ThreadStart start) => new Thread(start) { IsBackground = true }.Start();
 

@@ -21,28 +21,13 @@ namespace Foundation
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Preferences",
             (NSBundle.MainBundle.BundleIdentifier ?? AppDomain.CurrentDomain.FriendlyName) + ".plist")));
 
-        public NSObject this[string key] => values[key];
-
-        public string StringForKey(string key) => (values[key] as NSString)?.ToString();
-
         public NSDictionary DictionaryForKey(string key) => values[key] as NSDictionary;
-
-        public void SetString(string value, string key) => SetValueForKey(new NSString(value), new NSString(key));
 
         public void SetValueForKey(NSObject value, NSString key)
         {
             lock (values)
             {
                 values.Items[key] = value;
-                Synchronize();
-            }
-        }
-
-        public void RemoveObject(string key)
-        {
-            lock (values)
-            {
-                values.Items.Remove(new NSString(key));
                 Synchronize();
             }
         }
