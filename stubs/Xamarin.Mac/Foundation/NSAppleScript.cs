@@ -5,7 +5,8 @@ using System.Text.RegularExpressions;
 namespace Foundation
 {
     /// <summary>Runs only scripts of the form <c>do shell script "…"</c>, through /bin/sh; the first word of the
-    /// command is looked up in the macOS stand-in folder (see <see cref="NSTask"/>).</summary>
+    /// command is looked up in the macOS stand-in folder (see <see cref="NSTask"/>). The clauses <c>user name "…"
+    /// password "…" with administrator privileges</c> are accepted and not checked: the command runs as this user.</summary>
     public partial class NSAppleScript : NSObject
     {
         private readonly string source;
@@ -15,7 +16,7 @@ namespace Foundation
         public NSAppleEventDescriptor ExecuteAndReturnError(out NSDictionary errorInfo)
         {
             errorInfo = null;
-            var match = Regex.Match(source ?? "", "^\\s*do shell script \"((?:[^\"\\\\]|\\\\.)*)\"\\s*$", RegexOptions.Singleline);
+            var match = Regex.Match(source ?? "", "^\\s*do shell script \"((?:[^\"\\\\]|\\\\.)*)\"(?:\\s+user name \"(?:[^\"\\\\]|\\\\.)*\")?(?:\\s+password \"(?:[^\"\\\\]|\\\\.)*\")?(?:\\s+with administrator privileges)?\\s*$", RegexOptions.Singleline);
             if (!match.Success)
             {
                 errorInfo = Error(-2740, "Nur \"do shell script\" wird unterstützt: " + source);
