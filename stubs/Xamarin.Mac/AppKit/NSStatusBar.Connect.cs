@@ -10,27 +10,17 @@ namespace AppKit
 {
     public enum NSStatusItemLength
     {
-        Variable = -1,
         Square = -2
     }
 
     public enum NSImageScale
     {
-        ProportionallyDown = 0,
-        AxesIndependently = 1,
-        None = 2,
         ProportionallyUpOrDown = 3
     }
 
     public enum NSCellImagePosition
     {
-        NoImage = 0,
-        ImageOnly = 1,
-        ImageLeft = 2,
-        ImageRight = 3,
-        ImageBelow = 4,
-        ImageAbove = 5,
-        ImageOverlaps = 6
+        ImageOnly = 1
     }
 
     public partial class NSStatusBar : NSObject

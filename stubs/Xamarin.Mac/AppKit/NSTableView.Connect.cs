@@ -10,21 +10,13 @@ namespace AppKit
 {
     public enum NSCellStateValue
     {
-        Mixed = -1,
         Off = 0,
         On = 1
     }
 
     public enum NSButtonType
     {
-        MomentaryLightButton = 0,
-        PushOnPushOff = 1,
-        Toggle = 2,
-        Switch = 3,
-        Radio = 4,
-        MomentaryChange = 5,
-        OnOff = 6,
-        MomentaryPushIn = 7
+        Switch = 3
     }
 
     public partial class NSButton
@@ -41,7 +33,7 @@ namespace AppKit
 
         public void SetButtonType(NSButtonType type)
         {
-            if (!toggles && (type == NSButtonType.Switch || type == NSButtonType.Radio || type == NSButtonType.Toggle || type == NSButtonType.PushOnPushOff || type == NSButtonType.OnOff))
+            if (!toggles && type == NSButtonType.Switch)
             {
                 toggles = true;
                 Activated += (sender, e) => State = State == NSCellStateValue.On ? NSCellStateValue.Off : NSCellStateValue.On;
