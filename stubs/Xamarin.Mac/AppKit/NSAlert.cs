@@ -10,16 +10,13 @@ namespace AppKit
     public partial class NSAlert : NSObject
     {
         private readonly List<NSButton> buttons = new List<NSButton>();
+        private readonly NSWindow window = new NSWindow();
 
         public NSAlertStyle AlertStyle { get; set; } = NSAlertStyle.Warning;
 
         public string MessageText { get; set; } = "";
 
         public string InformativeText { get; set; } = "";
-
-        public NSButton[] Buttons => buttons.ToArray();
-
-        public NSWindow Window { get; } = new NSWindow();
 
         public NSButton AddButton(string title)
         {
@@ -37,22 +34,17 @@ namespace AppKit
                 AddButton("OK");
             }
 
-            foreach (var view in Window.ContentView.Subviews)
-            {
-                view.RemoveFromSuperview();
-            }
-
-            Window.ContentView.AddSubview(new NSTextField { StringValue = MessageText, Editable = false });
-            Window.ContentView.AddSubview(new NSTextField { StringValue = InformativeText, Editable = false });
-            buttons.ForEach(Window.ContentView.AddSubview);
-            Window.ScreenLine = $"[alert] {MessageText}: {InformativeText} [{string.Join("|", buttons.Select(b => b.Title))}]";
+            window.ContentView.AddSubview(new NSTextField { StringValue = MessageText, Editable = false });
+            window.ContentView.AddSubview(new NSTextField { StringValue = InformativeText, Editable = false });
+            buttons.ForEach(window.ContentView.AddSubview);
+            window.ScreenLine = $"[alert] {MessageText}: {InformativeText} [{string.Join("|", buttons.Select(b => b.Title))}]";
             try
             {
-                return NSApplication.SharedApplication.RunModalForWindow(Window);
+                return NSApplication.SharedApplication.RunModalForWindow(window);
             }
             finally
             {
-                Window.OrderOut(this);
+                window.OrderOut(this);
             }
         }
     }

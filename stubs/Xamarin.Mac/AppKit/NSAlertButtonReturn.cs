@@ -4,7 +4,5 @@ namespace AppKit
     public enum NSAlertButtonReturn : long
     {
         First = 1000,
-        Second = 1001,
-        Third = 1002,
     }
 }

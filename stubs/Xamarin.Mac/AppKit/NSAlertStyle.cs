@@ -4,7 +4,6 @@ namespace AppKit
     public enum NSAlertStyle : ulong
     {
         Warning = 0,
-        Informational = 1,
         Critical = 2,
     }
 }

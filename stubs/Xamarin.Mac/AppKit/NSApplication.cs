@@ -28,8 +28,6 @@ namespace AppKit
         /// <summary>The event being dispatched by <see cref="SendEvent"/>, else null.</summary>
         public NSEvent CurrentEvent { get; private set; }
 
-        public NSWindow[] Windows { get { lock (windows) return windows.ToArray(); } }
-
         public NSWindow KeyWindow { get { lock (windows) return windows.LastOrDefault(); } }
 
         public NSWindow ModalWindow { get { lock (modalSessions) return modalSessions.Count > 0 ? modalSessions.Peek().Window : null; } }
@@ -46,11 +44,6 @@ namespace AppKit
         /// stdin press that button in the key window.</summary>
         public static void Main(string[] args)
         {
-            if (mainThread == null)
-            {
-                Init();
-            }
-
             new Thread(ReadUserInput) { IsBackground = true }.Start();
             var mainNib = NSBundle.MainBundle.ObjectForInfoDictionary("NSMainNibFile")?.ToString();
             if (!string.IsNullOrEmpty(mainNib))
@@ -66,17 +59,11 @@ namespace AppKit
 
         public void Run()
         {
-            if (mainThread == null)
-            {
-                Init();
-            }
-
             terminated = false;
             Pump(() => terminated);
             Delegate?.WillTerminate(NSNotification.FromName("NSApplicationWillTerminateNotification", this));
         }
 
-        [Export("terminate:")]
         public void Terminate(NSObject sender)
         {
             terminated = true;
@@ -130,28 +117,18 @@ namespace AppKit
 
         public void ActivateIgnoringOtherApps(bool flag) { }
 
-        /// <summary>Dispatches an event as the current event. A key down goes to the key window's first responder;
-        /// for a text field the field editor finds no command for the key (key equivalents such as Cmd+V are not
-        /// bound without an Edit menu) and asks the field's delegate with "noop:" (DoCommandBySelector); typing
-        /// itself is not played.</summary>
+        /// <summary>Dispatches an event as the current event. A key down goes to the key window's first responder,
+        /// a text field (the only one played): its field editor finds no command for the key (key equivalents such as
+        /// Cmd+V are not bound without an Edit menu) and asks the field's delegate with "noop:" (DoCommandBySelector);
+        /// typing itself is not played.</summary>
         public void SendEvent(NSEvent theEvent)
         {
             CurrentEvent = theEvent;
             try
             {
-                var responder = KeyWindow?.FirstResponder;
-                if (theEvent.Type != NSEventType.KeyDown || responder == null)
-                {
-                    return;
-                }
-
-                if (responder is NSTextField field)
+                if (theEvent.Type == NSEventType.KeyDown && KeyWindow?.FirstResponder is NSTextField field)
                 {
                     field.Delegate?.DoCommandBySelector(field, null, new Selector("noop:"));
-                }
-                else
-                {
-                    responder.KeyDown(theEvent);
                 }
             }
             finally
@@ -160,28 +137,24 @@ namespace AppKit
             }
         }
 
-        /// <summary>Calls the [Action]/[Export] method for the selector on the target, or along key window's
-        /// controller, key window and application delegate when no target is given.</summary>
+        /// <summary>Calls the target's [Action]/[Export] method for the selector (the nib sets a target with every action).</summary>
         public bool SendAction(Selector action, NSObject target, NSObject sender)
         {
-            foreach (var receiver in target != null ? new NSObject[] { target } : new NSObject[] { KeyWindow?.WindowController, KeyWindow, Delegate, this })
+            for (var type = target?.GetType(); type != null; type = type.BaseType)
             {
-                for (var type = receiver?.GetType(); type != null; type = type.BaseType)
+                var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.GetCustomAttributes<ExportAttribute>(true).Any(a => a.Selector == action.Name));
+                if (method != null)
                 {
-                    var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(m => m.GetCustomAttributes<ExportAttribute>(true).Any(a => a.Selector == action.Name));
-                    if (method != null)
-                    {
-                        method.Invoke(receiver, method.GetParameters().Length == 1 ? new object[] { sender } : null);
-                        return true;
-                    }
+                    method.Invoke(target, method.GetParameters().Length == 1 ? new object[] { sender } : null);
+                    return true;
                 }
             }
 
             return false;
         }
 
-        internal void Show(NSWindow window, string screenLine)
+        internal void Show(NSWindow window)
         {
             lock (windows)
             {
@@ -194,7 +167,7 @@ namespace AppKit
                 windows.Add(window);
             }
 
-            Console.WriteLine(screenLine ?? "[window] " + window.Title);
+            Console.WriteLine(window.ScreenLine ?? "[window] " + window.Title);
         }
 
         internal void Hide(NSWindow window)
@@ -261,13 +234,10 @@ namespace AppKit
             while ((line = Console.In.ReadLine()) != null)
             {
                 var title = line.Trim();
-                SharedApplication.BeginInvokeOnMainThread(() =>
-                    FindButtons(SharedApplication.KeyWindow?.ContentView).FirstOrDefault(b => b.Title == title)?.PerformClick(null));
+                SharedApplication.BeginInvokeOnMainThread(() => SharedApplication.KeyWindow?.ContentView.Subviews
+                    .OfType<NSButton>().FirstOrDefault(b => b.Title == title)?.PerformClick(null));
             }
         }
-
-        private static IEnumerable<NSButton> FindButtons(NSView view) => view == null ? Enumerable.Empty<NSButton>()
-            : (view is NSButton button ? new[] { button } : Enumerable.Empty<NSButton>()).Concat(view.Subviews.SelectMany(FindButtons));
 
         private class ModalSession
         {

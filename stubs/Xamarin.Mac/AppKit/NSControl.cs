@@ -7,10 +7,6 @@ namespace AppKit
 {
     public partial class NSControl : NSView
     {
-        public NSControl() { }
-
-        public NSControl(IntPtr handle) : base(handle) { }
-
         public bool Enabled { get; set; } = true;
 
         public string StringValue { get; set; } = "";

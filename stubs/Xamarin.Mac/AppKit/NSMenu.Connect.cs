@@ -14,11 +14,7 @@ namespace AppKit
 
         public NSMenuItem[] Items => items.ToArray();
 
-        public void AddItem(NSMenuItem newItem)
-        {
-            items.Add(newItem);
-            newItem.Menu = this;
-        }
+        public void AddItem(NSMenuItem newItem) => items.Add(newItem);
 
         public void RemoveAllItems() => items.Clear();
 
@@ -43,23 +39,13 @@ namespace AppKit
 
         public string Title { get; set; } = "";
 
-        public bool Enabled { get; set; } = true;
-
         public bool IsSeparatorItem { get; private set; }
-
-        public NSMenu Menu { get; internal set; }
 
         public NSMenu Submenu { get; set; }
 
         public event EventHandler Activated;
 
-        internal void PerformAction()
-        {
-            if (Enabled)
-            {
-                Activated?.Invoke(this, EventArgs.Empty);
-            }
-        }
+        internal void PerformAction() => Activated?.Invoke(this, EventArgs.Empty);
     }
 
     public partial class NSMenuDelegate : NSObject

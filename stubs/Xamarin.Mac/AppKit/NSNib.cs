@@ -24,15 +24,16 @@ namespace AppKit
     /// &lt;/xib&gt;
     /// </code>
     /// - Element name: the AppKit class without "NS", first letter lower case (window, view, button, textField,
-    ///   secureTextField, tabView, tabViewItem, progressIndicator, imageView, ...). Attribute class="X" instead
-    ///   names the class registered as [Register("X")] (or its full C# name) in any loaded assembly.
+    ///   secureTextField, tabView, tabViewItem, progressIndicator, ...). Attribute class="X" instead names the
+    ///   class registered as [Register("X")] in any loaded assembly; it is made with its initWithCoder: constructor
+    ///   when it has no parameterless one.
     /// - outlet="P": the File's Owner's property P (any visibility) is set to the object.
     /// - action="sel:": Action/Target of the object become this selector and the File's Owner; clicking calls the
     ///   owner's method marked [Action("sel:")] or [Export("sel:")].
     /// - Every other attribute sets the property of that name, first letter upper case (strings, bools, numbers,
     ///   enum names); a line break in a text is written as &amp;#10;.
-    /// - A child view goes into the window's ContentView, a tab view item's View or the parent view; other children
-    ///   are handed to the parent's public Add/AddItem method that takes them (e.g. tab view items to the tab view).
+    /// - A child view goes into the window's ContentView, a tab view item's View or the parent view; a tab view item
+    ///   is added to its tab view.
     /// - The first top-level window becomes the Window of an NSWindowController owner. After all outlets and actions
     ///   are set, every created object and then the owner get AwakeFromNib.
     /// </summary>
@@ -55,7 +56,7 @@ namespace AppKit
             }
 
             created.ForEach(o => o.AwakeFromNib());
-            owner?.AwakeFromNib();
+            owner.AwakeFromNib();
             return true;
         }
 
@@ -63,8 +64,7 @@ namespace AppKit
         {
             var type = Resolve(element);
             var obj = (NSObject)(Constructor(type, Type.EmptyTypes)?.Invoke(null)
-                ?? Constructor(type, typeof(NSCoder))?.Invoke(new object[] { new NSCoder() })
-                ?? Constructor(type, typeof(IntPtr)).Invoke(new object[] { IntPtr.Zero }));
+                ?? Constructor(type, typeof(NSCoder)).Invoke(new object[] { new NSCoder() }));
             created.Add(obj);
 
             foreach (var attribute in element.Attributes())
@@ -89,7 +89,7 @@ namespace AppKit
             foreach (var child in element.Elements().Select(e => Create(e, owner, created)))
             {
                 var parent = obj is NSWindow window && child is NSView ? window.ContentView : obj is NSTabViewItem item && child is NSView ? item.View : obj;
-                var add = parent.GetType().GetMethods().FirstOrDefault(m => (m.Name == "AddSubview" || m.Name == "Add" || m.Name == "AddItem")
+                var add = parent.GetType().GetMethods().FirstOrDefault(m => (m.Name == "AddSubview" || m.Name == "Add")
                     && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(child))
                     ?? throw new InvalidOperationException($"{parent.GetType().Name} nimmt kein {child.GetType().Name} auf ({element.Document.BaseUri}).");
                 add.Invoke(parent, new object[] { child });
@@ -109,7 +109,7 @@ namespace AppKit
             }
 
             return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(Types)
-                .FirstOrDefault(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == className || t.FullName == className)
+                .FirstOrDefault(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == className)
                 ?? throw new InvalidOperationException("Unbekannte Klasse im xib: " + className);
         }
 

@@ -27,6 +27,6 @@ namespace AppKit
             return true;
         }
 
-        public string GetStringForType(string type) => item.GetStringForType(type);
+        public string GetStringForType(string type) => item.Values.TryGetValue(type, out var value) ? value : null;
     }
 }

@@ -7,7 +7,5 @@ namespace AppKit
     public partial class NSPasteboardItem : NSObject
     {
         internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
-
-        public string GetStringForType(string type) => Values.TryGetValue(type, out var value) ? value : null;
     }
 }

@@ -8,7 +8,7 @@ namespace AppKit
     {
         public NSResponder() { }
 
-        public NSResponder(IntPtr handle) : base(handle) { }
+        public NSResponder(IntPtr handle) { }
 
         public virtual void KeyDown(NSEvent theEvent) { }
     }

@@ -73,7 +73,7 @@ namespace AppKit
             var items = Flatten(menu).ToList();
             foreach (var item in items)
             {
-                var button = new NSButton { Title = item.Title, Enabled = item.Enabled };
+                var button = new NSButton { Title = item.Title };
                 button.Activated += (sender, e) => item.PerformAction();
                 menuWindow.ContentView.AddSubview(button);
             }
@@ -99,17 +99,15 @@ namespace AppKit
     /// <summary>Images are not drawn; a named image exists when a file of that name lies in the bundle folder.</summary>
     public partial class NSImage : NSObject
     {
-        public string Name { get; set; }
-
         public bool Template { get; set; }
 
         public static NSImage ImageNamed(string name) =>
-            System.IO.Directory.GetFiles(NSBundle.MainBundle.BundlePath, name + ".*").Length > 0 ? new NSImage { Name = name } : null;
+            System.IO.Directory.GetFiles(NSBundle.MainBundle.BundlePath, name + ".*").Length > 0 ? new NSImage() : null;
     }
 
     public partial class NSApplication
     {
-        public NSImage ApplicationIconImage { get; set; } = new NSImage { Name = "NSApplicationIcon" };
+        public NSImage ApplicationIconImage { get; } = new NSImage();
     }
 
     /// <summary>Opening a file or folder writes one line "[workspace] open path" instead of showing it in the Finder.</summary>

@@ -14,7 +14,6 @@ namespace AppKit
         public void Add(NSTabViewItem item)
         {
             items.Add(item);
-            item.TabView = this;
             Selected = Selected ?? item;
         }
 

@@ -8,7 +8,5 @@ namespace AppKit
         public string Label { get; set; } = "";
 
         public NSView View { get; set; } = new NSView();
-
-        public NSTabView TabView { get; internal set; }
     }
 }

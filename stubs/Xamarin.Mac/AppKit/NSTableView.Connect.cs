@@ -1,9 +1,7 @@
 // Stand-in part for macOS (Xamarin.Mac), added for fenlaNex.Connect.Mac: table view with data source and delegate,
 // pop-up button, button states (not drawn). A checkbox (NSButtonType.Switch) changes its state when clicked; a click
 // on a pop-up button (titled with its selected item) chooses the next item, as picking it from the pop-up menu.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -53,42 +51,30 @@ namespace AppKit
 
         public nint IndexOfSelectedItem => selectedIndex;
 
-        public string TitleOfSelectedItem => selectedIndex < 0 ? null : itemTitles[selectedIndex];
-
-        public void AddItem(string title)
+        public void AddItems(string[] itemTitles)
         {
-            itemTitles.Add(title);
+            this.itemTitles.AddRange(itemTitles);
             if (selectedIndex < 0)
             {
                 SelectItem(0);
             }
         }
 
-        public void AddItems(string[] itemTitles)
-        {
-            foreach (var title in itemTitles)
-            {
-                AddItem(title);
-            }
-        }
-
         public void RemoveAllItems()
         {
             itemTitles.Clear();
-            selectedIndex = -1;
-            Title = "";
+            SelectItem(-1);
         }
 
         public void SelectItem(nint index)
         {
             selectedIndex = index >= 0 && index < itemTitles.Count ? (int)index : -1;
-            Title = TitleOfSelectedItem ?? "";
+            Title = selectedIndex < 0 ? "" : itemTitles[selectedIndex];
         }
     }
 
     public partial class NSTableColumn : NSObject
     {
-        public string Identifier { get; set; } = "";
     }
 
     /// <summary>Rows come from the data source; the views of the rows from the delegate's GetViewForItem.</summary>
@@ -108,7 +94,6 @@ namespace AppKit
         public void SelectRow(nint row, bool byExtendingSelection)
         {
             SelectedRow = row >= 0 && row < RowCount ? row : -1;
-            Delegate?.SelectionDidChange(NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this));
             PerformClick(this);
         }
 
@@ -123,7 +108,5 @@ namespace AppKit
     public partial class NSTableViewDelegate : NSObject
     {
         public virtual NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
-
-        public virtual void SelectionDidChange(NSNotification notification) { }
     }
 }

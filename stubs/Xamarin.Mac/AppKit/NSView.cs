@@ -1,5 +1,4 @@
 // Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
-using System;
 using System.Collections.Generic;
 using Foundation;
 
@@ -8,10 +7,6 @@ namespace AppKit
     public partial class NSView : NSResponder
     {
         private readonly List<NSView> subviews = new List<NSView>();
-
-        public NSView() { }
-
-        public NSView(IntPtr handle) : base(handle) { }
 
         public bool Hidden { get; set; }
 

@@ -36,9 +36,7 @@ namespace AppKit
         /// <summary>Raised with the NSWindowWillCloseNotification as sender.</summary>
         public event EventHandler WillClose;
 
-        public void MakeKeyAndOrderFront(NSObject sender) => NSApplication.SharedApplication.Show(this, ScreenLine);
-
-        public void OrderFront(NSObject sender) => MakeKeyAndOrderFront(sender);
+        public void MakeKeyAndOrderFront(NSObject sender) => NSApplication.SharedApplication.Show(this);
 
         public void OrderOut(NSObject sender) => NSApplication.SharedApplication.Hide(this);
 

@@ -33,21 +33,14 @@ namespace AppKit
 
                 return window;
             }
-            set
-            {
-                window = value;
-                if (window != null)
-                {
-                    window.WindowController = this;
-                }
-            }
         }
 
         internal void SetWindowFromNib(NSWindow nibWindow)
         {
-            if (window == null)
+            if (window == null && nibWindow != null)
             {
-                Window = nibWindow;
+                window = nibWindow;
+                window.WindowController = this;
             }
         }
 

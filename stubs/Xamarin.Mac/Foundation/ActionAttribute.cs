@@ -6,8 +6,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Method)]
     public partial class ActionAttribute : ExportAttribute
     {
-        public ActionAttribute() { }
-
         public ActionAttribute(string selector) : base(selector) { }
     }
 }

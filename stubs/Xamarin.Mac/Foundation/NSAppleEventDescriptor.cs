@@ -3,8 +3,5 @@ namespace Foundation
 {
     public partial class NSAppleEventDescriptor : NSObject
     {
-        public NSAppleEventDescriptor(string stringValue) { StringValue = stringValue; }
-
-        public string StringValue { get; }
     }
 }

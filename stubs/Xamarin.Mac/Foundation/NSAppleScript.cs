@@ -32,7 +32,7 @@ namespace Foundation
             using (var process = Process.Start(startInfo))
             {
                 var errorText = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
@@ -40,7 +40,7 @@ namespace Foundation
                     return null;
                 }
 
-                return new NSAppleEventDescriptor(output.TrimEnd('\n'));
+                return new NSAppleEventDescriptor();
             }
         }
 

@@ -8,21 +8,20 @@ namespace Foundation
     public partial class NSBundle : NSObject
     {
         private static NSBundle mainBundle;
+        private readonly NSDictionary infoDictionary;
 
         private NSBundle(string path)
         {
             BundlePath = path;
-            InfoDictionary = PropertyList.Read(Path.Combine(path, "Info.plist"));
+            infoDictionary = PropertyList.Read(Path.Combine(path, "Info.plist"));
         }
 
         public static NSBundle MainBundle => mainBundle ?? (mainBundle = new NSBundle(AppDomain.CurrentDomain.BaseDirectory));
 
         public string BundlePath { get; }
 
-        public NSDictionary InfoDictionary { get; }
-
         public string BundleIdentifier => ObjectForInfoDictionary("CFBundleIdentifier")?.ToString();
 
-        public NSObject ObjectForInfoDictionary(string key) => InfoDictionary[key];
+        public NSObject ObjectForInfoDictionary(string key) => infoDictionary[key];
     }
 }

@@ -3,16 +3,10 @@ namespace Foundation
 {
     public partial class NSNotification : NSObject
     {
-        public NSNotification(string name, NSObject obj)
-        {
-            Name = name;
-            Object = obj;
-        }
+        public string Name { get; private set; }
 
-        public string Name { get; }
+        public NSObject Object { get; private set; }
 
-        public NSObject Object { get; }
-
-        public static NSNotification FromName(string name, NSObject obj) => new NSNotification(name, obj);
+        public static NSNotification FromName(string name, NSObject obj) => new NSNotification { Name = name, Object = obj };
     }
 }

@@ -6,12 +6,6 @@ namespace Foundation
 {
     public partial class NSObject : IDisposable
     {
-        public NSObject() { }
-
-        public NSObject(IntPtr handle) { Handle = handle; }
-
-        public IntPtr Handle { get; }
-
         public virtual string Description => ToString();
 
         public virtual void AwakeFromNib() { }

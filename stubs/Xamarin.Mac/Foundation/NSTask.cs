@@ -12,7 +12,7 @@ namespace Foundation
     /// when a file with its name lies there, else from its own path.</summary>
     public partial class NSTask : NSObject
     {
-        public const string StandInFolderVariable = "MACOS_STUBS_DIR";
+        private const string StandInFolderVariable = "MACOS_STUBS_DIR";
 
         private Process process;
 

@@ -7,7 +7,5 @@ namespace Foundation
     public partial class OutletAttribute : ExportAttribute
     {
         public OutletAttribute() { }
-
-        public OutletAttribute(string name) : base(name) { }
     }
 }

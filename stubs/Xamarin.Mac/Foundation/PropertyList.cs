@@ -6,7 +6,7 @@ using System.Xml.Linq;
 
 namespace Foundation
 {
-    /// <summary>Reads and writes XML property lists (dict, string; other scalars are read as their text, true/false as 1/0).</summary>
+    /// <summary>Reads and writes XML property lists (dict, string; other values are read as their text).</summary>
     internal static class PropertyList
     {
         public static NSDictionary Read(string path)
@@ -38,10 +38,6 @@ namespace Foundation
                     }
 
                     return result;
-                case "true":
-                    return new NSString("1");
-                case "false":
-                    return new NSString("0");
                 default:
                     return new NSString(element.Value);
             }

@@ -6,10 +6,8 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Class)]
     public partial class RegisterAttribute : Attribute
     {
-        public RegisterAttribute() { }
-
         public RegisterAttribute(string name) { Name = name; }
 
-        public string Name { get; set; }
+        public string Name { get; }
     }
 }
