@@ -10,7 +10,6 @@ namespace PCSC
         IntPtr Handle { get; }
         void Establish(SCardScope scope);
         string[] GetReaders();
-        void Release();
     }
 
     public class SCardContext : ISCardContext
@@ -48,18 +47,13 @@ namespace PCSC
             return names.ToArray();
         }
 
-        public void Release()
+        public void Dispose()
         {
             if (Handle != IntPtr.Zero)
             {
                 Native.SCardReleaseContext(Handle);
                 Handle = IntPtr.Zero;
             }
-        }
-
-        public void Dispose()
-        {
-            Release();
         }
     }
 }

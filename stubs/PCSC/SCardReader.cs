@@ -5,9 +5,8 @@ using System.Runtime.InteropServices;
 
 namespace PCSC
 {
-    public interface ISCardReader : IDisposable
+    public interface ISCardReader
     {
-        string ReaderName { get; }
         SCardProtocol ActiveProtocol { get; }
         bool IsConnected { get; }
         SCardError Connect(string readerName, SCardShareMode mode, SCardProtocol preferredProtocol);
@@ -20,7 +19,6 @@ namespace PCSC
         private readonly ISCardContext context;
         private IntPtr card;
 
-        public string ReaderName { get; private set; }
         public SCardProtocol ActiveProtocol { get; private set; }
         public bool IsConnected => card != IntPtr.Zero;
 
@@ -36,7 +34,6 @@ namespace PCSC
             if (sc == SCardError.Success)
             {
                 card = handle;
-                ReaderName = readerName;
                 ActiveProtocol = (SCardProtocol)(int)(long)protocol;
             }
             return sc;
@@ -62,11 +59,6 @@ namespace PCSC
             if (sc == SCardError.Success) Array.Resize(ref receiveBuffer, (int)(long)len);
             return sc;
         }
-
-        public void Dispose()
-        {
-            if (IsConnected) Disconnect(SCardReaderDisposition.Leave);
-        }
     }
 
     public class SCardPCI
@@ -90,7 +82,6 @@ namespace PCSC
 
         private static readonly IntPtr T0 = Create(SCardProtocol.T0);
         private static readonly IntPtr T1 = Create(SCardProtocol.T1);
-        private static readonly IntPtr Raw = Create(SCardProtocol.Raw);
 
         private static IntPtr Create(SCardProtocol protocol)
         {
@@ -101,7 +92,7 @@ namespace PCSC
         }
 
         /// <summary>
-        /// The send PCI for the protocol, as pcsc-lite's SCARD_PCI_T0/T1/RAW.
+        /// The send PCI for the protocol, as pcsc-lite's SCARD_PCI_T0/T1.
         /// </summary>
         public static IntPtr GetPci(SCardProtocol protocol)
         {
@@ -109,7 +100,6 @@ namespace PCSC
             {
                 case SCardProtocol.T0: return T0;
                 case SCardProtocol.T1: return T1;
-                case SCardProtocol.Raw: return Raw;
                 default: throw new ArgumentException("Protokoll ohne PCI: " + protocol, nameof(protocol));
             }
         }

@@ -5,12 +5,12 @@ namespace PCSC
 {
     public enum SCardScope { User = 0, Terminal = 1, System = 2 }
 
-    public enum SCardShareMode { Exclusive = 1, Shared = 2, Direct = 3 }
+    public enum SCardShareMode { Shared = 2 }
 
     [Flags]
-    public enum SCardProtocol { Unset = 0, T0 = 1, T1 = 2, Raw = 4, T15 = 8, Any = T0 | T1 }
+    public enum SCardProtocol { Unset = 0, T0 = 1, T1 = 2, Any = T0 | T1 }
 
-    public enum SCardReaderDisposition { Leave = 0, Reset = 1, Unpower = 2, Eject = 3 }
+    public enum SCardReaderDisposition { Leave = 0 }
 
     public enum SCardError
     {
@@ -46,11 +46,8 @@ namespace PCSC
     /// </summary>
     public class PCSCException : Exception
     {
-        public SCardError SCardError { get; }
-
         public PCSCException(SCardError error) : base(error.ToString())
         {
-            SCardError = error;
         }
     }
 }

@@ -8,8 +8,14 @@ namespace PCSC.Iso7816
 {
     public abstract class Apdu
     {
-        public IsoCase Case { get; set; }
-        public SCardProtocol Protocol { get; set; }
+        public IsoCase Case { get; }
+        public SCardProtocol Protocol { get; }
+
+        protected Apdu(IsoCase isoCase, SCardProtocol protocol)
+        {
+            Case = isoCase;
+            Protocol = protocol;
+        }
 
         public abstract byte[] ToArray();
     }
@@ -27,10 +33,8 @@ namespace PCSC.Iso7816
         /// </summary>
         public int Le { get; set; }
 
-        public CommandApdu(IsoCase isoCase, SCardProtocol protocol)
+        public CommandApdu(IsoCase isoCase, SCardProtocol protocol) : base(isoCase, protocol)
         {
-            Case = isoCase;
-            Protocol = protocol;
         }
 
         public override byte[] ToArray()
@@ -40,8 +44,6 @@ namespace PCSC.Iso7816
             byte[] data = Data ?? new byte[0];
             switch (Case)
             {
-                case IsoCase.Case1:
-                    break;
                 case IsoCase.Case2Short:
                     apdu.WriteByte((byte)Le);
                     break;
@@ -52,10 +54,6 @@ namespace PCSC.Iso7816
                     WriteShortData(apdu, data);
                     // Under T=0 the answer is fetched with GET RESPONSE, so Le is not sent.
                     if (Protocol != SCardProtocol.T0) apdu.WriteByte((byte)Le);
-                    break;
-                case IsoCase.Case2Extended:
-                    apdu.WriteByte(0);
-                    apdu.Write(new byte[] { (byte)(Le >> 8), (byte)Le }, 0, 2);
                     break;
                 case IsoCase.Case3Extended:
                 case IsoCase.Case4Extended:
@@ -79,16 +77,17 @@ namespace PCSC.Iso7816
     /// <summary>
     /// One answer of the card: data followed by SW1 SW2.
     /// </summary>
-    public class ResponseApdu : Apdu
+    public class ResponseApdu
     {
         private readonly byte[] response;
 
+        /// <summary>
+        /// Case and protocol do not change how an answer is read: it always ends in SW1 SW2.
+        /// </summary>
         public ResponseApdu(byte[] response, IsoCase isoCase, SCardProtocol protocol)
         {
             if (response == null || response.Length < 2) throw new ArgumentException("Antwort ohne Statuswort", nameof(response));
             this.response = response;
-            Case = isoCase;
-            Protocol = protocol;
         }
 
         public byte SW1 => response[response.Length - 2];
@@ -101,11 +100,6 @@ namespace PCSC.Iso7816
             byte[] data = new byte[response.Length - 2];
             Array.Copy(response, data, data.Length);
             return data;
-        }
-
-        public override byte[] ToArray()
-        {
-            return (byte[])response.Clone();
         }
     }
 

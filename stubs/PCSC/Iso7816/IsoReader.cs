@@ -1,21 +1,19 @@
 // Stand-in for pcsc-sharp (PCSC.Iso7816): sends command APDUs over a connected reader and
 // follows the card: 61xx fetches the rest with GET RESPONSE, 6Cxx resends with Le = xx.
-using System;
-
 namespace PCSC.Iso7816
 {
-    public class IsoReader : IDisposable
+    public class IsoReader
     {
-        private readonly bool disconnectReaderOnDispose;
+        private readonly ISCardReader reader;
 
-        public ISCardReader Reader { get; }
+        public SCardProtocol ActiveProtocol => reader.ActiveProtocol;
 
-        public SCardProtocol ActiveProtocol => Reader.ActiveProtocol;
-
-        public IsoReader(ISCardReader reader, bool disconnectReaderOnDispose = false)
+        /// <summary>
+        /// The callers pass false and never dispose an IsoReader: the connection stays with the reader.
+        /// </summary>
+        public IsoReader(ISCardReader reader, bool disconnectReaderOnDispose)
         {
-            Reader = reader;
-            this.disconnectReaderOnDispose = disconnectReaderOnDispose;
+            this.reader = reader;
         }
 
         public Response Transmit(CommandApdu command)
@@ -48,14 +46,9 @@ namespace PCSC.Iso7816
         private ResponseApdu Send(byte[] command, IsoCase isoCase)
         {
             byte[] buffer = new byte[65538];
-            SCardError sc = Reader.Transmit(SCardPCI.GetPci(ActiveProtocol), command, new SCardPCI(), ref buffer);
+            SCardError sc = reader.Transmit(SCardPCI.GetPci(ActiveProtocol), command, new SCardPCI(), ref buffer);
             if (sc != SCardError.Success) throw new PCSCException(sc);
             return new ResponseApdu(buffer, isoCase, ActiveProtocol);
-        }
-
-        public void Dispose()
-        {
-            if (disconnectReaderOnDispose) Reader.Disconnect(SCardReaderDisposition.Leave);
         }
     }
 }

@@ -2,23 +2,20 @@
 namespace PCSC.Iso7816
 {
     /// <summary>
-    /// ISO 7816-3 command cases: 1 no data, 2 answer expected (Le), 3 data sent (Lc), 4 both.
+    /// ISO 7816-3 command cases: 2 answer expected (Le), 3 data sent (Lc), 4 both.
     /// </summary>
     public enum IsoCase
     {
-        Case1,
         Case2Short,
         Case3Short,
         Case4Short,
-        Case2Extended,
         Case3Extended,
         Case4Extended
     }
 
     public enum ClaHighPart : byte
     {
-        Iso0 = 0x00,
-        Iso8 = 0x80
+        Iso0 = 0x00
     }
 
     public enum InstructionCode : byte
