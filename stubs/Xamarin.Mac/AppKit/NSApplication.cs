@@ -28,6 +28,9 @@ namespace AppKit
         /// <summary>The event being dispatched by <see cref="SendEvent"/>, else null.</summary>
         public NSEvent CurrentEvent { get; private set; }
 
+        /// <summary>The windows on screen, front-most last (DESIGN: tests and tries drive the UI through Windows and KeyWindow).</summary>
+        public NSWindow[] Windows { get { lock (windows) return windows.ToArray(); } }
+
         public NSWindow KeyWindow { get { lock (windows) return windows.LastOrDefault(); } }
 
         public NSWindow ModalWindow { get { lock (modalSessions) return modalSessions.Count > 0 ? modalSessions.Peek().Window : null; } }
