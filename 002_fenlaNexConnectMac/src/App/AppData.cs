@@ -72,7 +72,7 @@ namespace fenlaNex.Connect.App
             }
 
             address = address?.Trim();
-            var valid = !string.IsNullOrEmpty(address) && Uri.TryCreate(address.Contains("://") ? address : "http://" + address, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host);
+            var valid = !string.IsNullOrEmpty(address) && Uri.TryCreate(WithScheme(address), UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host);
             if (!valid)
             {
                 address = null;
@@ -120,7 +120,7 @@ namespace fenlaNex.Connect.App
             }
             else if (ProxyUsageType == ProxyType.CustomProxy && !string.IsNullOrEmpty(settings?.Address) && settings.Port > 0)
             {
-                var builder = new UriBuilder(settings.Address.Contains("://") ? settings.Address : "http://" + settings.Address) { Port = settings.Port };
+                var builder = new UriBuilder(WithScheme(settings.Address)) { Port = settings.Port };
                 proxy = new WebProxy(builder.Uri, settings.BypassLocal);
             }
             else
@@ -140,5 +140,7 @@ namespace fenlaNex.Connect.App
             Log.Info($"Proxy-Einstellung: {ProxyUsageType}");
             WebRequest.DefaultWebProxy = proxy;
         }
+
+        private static string WithScheme(string address) => address.Contains("://") ? address : "http://" + address;
     }
 }

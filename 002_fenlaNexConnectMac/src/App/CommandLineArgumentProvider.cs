@@ -9,8 +9,8 @@ namespace fenlaNex.Connect.App
     /// </summary>
     public static class CommandLineArgumentProvider
     {
-        public const string TriggerArgument = "-trigger";
-        public const string UpdateArgument = "-update";
+        private const string TriggerArgument = "-trigger";
+        private const string UpdateArgument = "-update";
 
         /// <summary>Alles nach dem Hash wird unverändert als Argument weitergegeben.</summary>
         public static bool GetTriggerArgumentsFromCommandLine(string[] commandLineArgs, out string hash, out string[] arguments)

@@ -30,7 +30,6 @@ namespace fenlaNex.Connect.App
 
         public void BeginPeriodicalLicenseCheck()
         {
-            timer?.Dispose();
             timer = new Timer(_ => CheckLicense(), null, FirstCheckDelay, Timeout.InfiniteTimeSpan);
         }
 

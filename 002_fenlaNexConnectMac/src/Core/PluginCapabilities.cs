@@ -8,7 +8,6 @@ namespace fenlaNex.Connect.Core
     [Flags]
     public enum PluginCapabilities
     {
-        None = 0,
         Configuration = 1,
         MenuItems = 2,
         HasSettings = 4

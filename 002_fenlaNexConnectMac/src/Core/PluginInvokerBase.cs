@@ -39,8 +39,7 @@ namespace fenlaNex.Connect.Core
         {
             using (var md5 = MD5.Create())
             {
-                var hash = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(ClientName + "|" + Environment.UserName))).ToString();
-                return value + hash.Replace("-", "").Replace("_", "");
+                return value + new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(ClientName + "|" + Environment.UserName))).ToString("N");
             }
         }
     }

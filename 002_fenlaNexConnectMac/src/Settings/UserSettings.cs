@@ -12,16 +12,7 @@ namespace fenlaNex.Connect.Mac.Settings
     /// </summary>
     public class UserSettings : IUserSettingsWrapper
     {
-        private readonly NSUserDefaults userDefaults;
-
-        public UserSettings() : this(NSUserDefaults.StandardUserDefaults)
-        {
-        }
-
-        public UserSettings(NSUserDefaults userDefaults)
-        {
-            this.userDefaults = userDefaults;
-        }
+        private readonly NSUserDefaults userDefaults = NSUserDefaults.StandardUserDefaults;
 
         public string MainConfigurationKey => "TelvenorFenlaNexIConnectMainConfiguration";
 

@@ -25,8 +25,8 @@ namespace fenlaNex.Connect.Mac.Update
                 return false;
             }
 
-            string command = "mkdir -p " + Quote(destPath) + " && chown -R " + Quote(Environment.UserName) + " " + Quote(destPath);
-            string script = "do shell script \"" + Escape(command) + "\" user name \"" + Escape(Environment.UserName) + "\" password \"" + Escape(password) + "\" with administrator privileges";
+            string command = "mkdir -p " + UpdateHelper.QuoteForShell(destPath) + " && chown -R " + UpdateHelper.QuoteForShell(Environment.UserName) + " " + UpdateHelper.QuoteForShell(destPath);
+            string script = "do shell script \"" + UpdateHelper.EscapeForAppleScript(command) + "\" user name \"" + UpdateHelper.EscapeForAppleScript(Environment.UserName) + "\" password \"" + UpdateHelper.EscapeForAppleScript(password) + "\" with administrator privileges";
             NSDictionary error;
             using (new NSAppleScript(script).ExecuteAndReturnError(out error)) {
             }
@@ -38,9 +38,5 @@ namespace fenlaNex.Connect.Mac.Update
 
             return AppCopier.CopyApp(sourcePath, destPath);
         }
-
-        private static string Quote(string value) => "'" + value.Replace("'", "'\\''") + "'";
-
-        private static string Escape(string value) => value.Replace("\\", "\\\\").Replace("\"", "\\\"");
     }
 }

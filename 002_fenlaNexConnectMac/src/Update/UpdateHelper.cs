@@ -276,11 +276,11 @@ namespace fenlaNex.Connect.Mac.Update
             }
         }
 
-        private static string QuoteForShell(string value) {
+        internal static string QuoteForShell(string value) {
             return "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
         }
 
-        private static string EscapeForAppleScript(string value) {
+        internal static string EscapeForAppleScript(string value) {
             return (value ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 

@@ -16,12 +16,10 @@ namespace fenlaNex.Connect.App.Update
         private static readonly ILog Log = LogManager.GetLogger(typeof(UpdateDownloader));
 
         private readonly LicenseManager licenseManager;
-        private readonly PluginInvokerBase pluginInvoker;
 
         public UpdateDownloader(LicenseManager licenseManager, PluginInvokerBase pluginInvoker)
         {
             this.licenseManager = licenseManager;
-            this.pluginInvoker = pluginInvoker;
         }
 
         /// <summary>Lädt nur in den Modi, die ein Archiv brauchen (Hintergrund, automatisch, Dateien); eine Ablehnung ist eine UpdateException.</summary>

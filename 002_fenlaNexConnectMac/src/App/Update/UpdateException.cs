@@ -4,10 +4,6 @@ namespace fenlaNex.Connect.App.Update
 {
     public class UpdateException : Exception
     {
-        public UpdateException(string message) : base(message)
-        {
-        }
-
         public UpdateException(string message, Exception innerException) : base(message, innerException)
         {
         }

@@ -8,9 +8,9 @@ namespace fenlaNex.Connect.Core.Proxy
             Port = port;
         }
 
-        public string Address { get; set; }
+        public string Address { get; }
 
-        public int Port { get; set; }
+        public int Port { get; }
 
         public bool NeedAuthentication { get; set; }
 
