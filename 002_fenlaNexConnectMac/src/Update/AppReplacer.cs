@@ -15,8 +15,7 @@ namespace fenlaNex.Connect.Mac.Update
         /// Kopiert die Anwendung über die installierte. Darf der Benutzer das Ziel nicht beschreiben (z. B. in /Applications),
         /// holt das Passwort wie unter macOS üblich Administratorrechte, um es ihm zu übertragen, und es wird erneut kopiert.
         /// </summary>
-        public bool ReplaceApp(string destPath, string sourcePath, string password = null)
-        {
+        public bool ReplaceApp(string destPath, string sourcePath, string password = null) {
             if (AppCopier.CopyApp(sourcePath, destPath)) {
                 return true;
             }
