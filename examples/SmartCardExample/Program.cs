@@ -17,6 +17,7 @@ using Telvenor.SmartCardManager.eCard.eHealth.eGK;
 using Telvenor.SmartCardManager.eCard.eHealth.eHBA;
 using Telvenor.SmartCardManager.Exceptions;
 using Telvenor.SmartCardManager.PCSC;
+using Telvenor.SmartCardManager.Utils;
 
 namespace SmartCardExample
 {
@@ -67,7 +68,7 @@ namespace SmartCardExample
                     if (apdu != null)
                     {
                         TransmitResult result = reader.SendAPDU(apdu);
-                        Console.WriteLine("APDU " + result.State + ": " + (result.Data == null ? "" : BitConverter.ToString(result.Data)) + " " + result.StatusText);
+                        Console.WriteLine("APDU " + result.State + ": " + (result.Data == null ? "" : SCUtils.ToHexString(result.Data)) + " " + result.StatusText);
                     }
                     if (card is SCardEGK egk)
                     {

@@ -30,12 +30,12 @@ namespace VirtualCard
             currentFile = null;
         }
 
-        public static byte[] SW(int sw1, int sw2, byte[] data = null)
+        protected static byte[] SW(int sw1, int sw2, byte[] data = null)
         {
             return (data ?? new byte[0]).Concat(new byte[] { (byte)sw1, (byte)sw2 }).ToArray();
         }
 
-        public static string Hex(byte[] data)
+        private static string Hex(byte[] data)
         {
             return BitConverter.ToString(data).Replace("-", " ");
         }

@@ -108,19 +108,19 @@ namespace VirtualCard
                 case 0x20:
                     // VERIFY; ohne Daten: PIN-Status
                     if (data.Length == 0) return pinRetries == 0 ? SW(0x69, 0x83) : verified ? SW(0x90, 0x00) : SW(0x63, 0xC0 | pinRetries);
-                    verified = (error = Check(data, 0, pin, ref pinRetries, 3)) == null;
+                    verified = (error = Check(data, pin, ref pinRetries, 3)) == null;
                     return error ?? SW(0x90, 0x00);
                 case 0x24:
                     // CHANGE REFERENCE DATA: alte und neue PIN
-                    if (data.Length != 16 || Decode(data, 8) == null) return SW(0x6A, 0x80);
-                    if ((error = Check(data, 0, pin, ref pinRetries, 3)) != null) return error;
-                    pin = Decode(data, 8);
+                    string newPin = data.Length == 16 ? Decode(data, 8) : null;
+                    if (newPin == null) return SW(0x6A, 0x80);
+                    if ((error = Check(data, pin, ref pinRetries, 3)) != null) return error;
+                    pin = newPin;
                     return SW(0x90, 0x00);
                 case 0x2C:
-                    // RESET RETRY COUNTER mit PUK (P1 01), mit P1 00 zusätzlich neue PIN
-                    if (p1 > 1 || data.Length != (p1 == 0 ? 16 : 8) || (p1 == 0 && Decode(data, 8) == null)) return SW(0x6A, 0x80);
-                    if ((error = Check(data, 0, puk, ref pukRetries, 10)) != null) return error;
-                    if (p1 == 0) pin = Decode(data, 8);
+                    // RESET RETRY COUNTER mit PUK (P1 01)
+                    if (p1 != 1 || data.Length != 8) return SW(0x6A, 0x80);
+                    if ((error = Check(data, puk, ref pukRetries, 10)) != null) return error;
                     pinRetries = 3;
                     return SW(0x90, 0x00);
                 case 0x22:
@@ -134,10 +134,10 @@ namespace VirtualCard
         /// <summary>
         /// Prüft einen Format-2-PIN-Block gegen das Geheimnis; null, wenn er stimmt.
         /// </summary>
-        private static byte[] Check(byte[] data, int at, string secret, ref int retries, int max)
+        private static byte[] Check(byte[] data, string secret, ref int retries, int max)
         {
             if (retries == 0) return SW(0x69, 0x83);
-            string given = Decode(data, at);
+            string given = Decode(data, 0);
             if (given == null) return SW(0x6A, 0x80);
             if (given != secret)
             {
@@ -190,8 +190,9 @@ namespace VirtualCard
         {
             if (App != QES || !verified) return SW(0x69, 0x82);
             if (algorithm == 0) return SW(0x69, 0x85);
-            string digestName = hash.Length == 20 ? "SHA-1" : hash.Length == 32 ? "SHA-256" : hash.Length == 48 ? "SHA-384" : hash.Length == 64 ? "SHA-512" : null;
-            if (digestName == null) return SW(0x6A, 0x80);
+            // die Bibliothek hasht mit SHA-256
+            if (hash.Length != 32) return SW(0x6A, 0x80);
+            const string digestName = "SHA-256";
 
             if (algorithm == 0x05)
             {

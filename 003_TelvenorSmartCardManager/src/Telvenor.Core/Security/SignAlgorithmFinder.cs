@@ -1,6 +1,7 @@
 /*
- * Finds the algorithm of a signature by checking it with each algorithm a card can produce
- * against the public key of the certificate. The name is the one BouncyCastle's SignerUtilities
+ * Finds the algorithm of a signature by checking it with each algorithm a card can produce over
+ * the SHA-256 hash that the QES sends (HashGeneratorService) against the public key of the
+ * certificate. The name is the one BouncyCastle's SignerUtilities
  * knows; none fitting gives an empty string.
  */
 using System;
@@ -12,10 +13,7 @@ namespace Telvenor.Core.Security
 {
     public static class SignAlgorithmFinder
     {
-        private static readonly string[] Algorithms = new string[] {
-            "SHA-256withRSA", "SHA-384withRSA", "SHA-512withRSA",
-            "SHA-256withRSAandMGF1", "SHA-384withRSAandMGF1", "SHA-512withRSAandMGF1"
-        };
+        private static readonly string[] Algorithms = new string[] { "SHA-256withRSA", "SHA-256withRSAandMGF1" };
 
         public static string FindAlgorithm(byte[] data, byte[] signature, byte[] certificate)
         {
