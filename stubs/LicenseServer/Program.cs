@@ -1,5 +1,5 @@
 // Stand-in for the licence server: listens on 127.0.0.1 and refuses every request (403, short German message).
-// Port: first argument, else the environment variable LICENSE_SERVER_PORT, else 8470.
+// Port: first argument, else 8470.
 using System;
 using System.Net;
 using System.Text;
@@ -12,7 +12,7 @@ namespace LicenseServer
 
         public static void Main(string[] args)
         {
-            var port = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("LICENSE_SERVER_PORT") ?? "8470";
+            var port = args.Length > 0 ? args[0] : "8470";
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();

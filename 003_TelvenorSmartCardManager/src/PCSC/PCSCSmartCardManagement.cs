@@ -13,11 +13,7 @@ namespace Telvenor.SmartCardManager.PCSC
     {
         private readonly ISCardContext context;
 
-        public PCSCSmartCardManagement() : this(SCScope.User)
-        {
-        }
-
-        public PCSCSmartCardManagement(SCScope scope)
+        public PCSCSmartCardManagement(SCScope scope = SCScope.User)
         {
             context = new SCardContext();
             context.Establish((SCardScope)scope);

@@ -46,12 +46,7 @@ namespace Zenlabex.Client.License
                 }
                 catch (WebException ex) when (ex.Response is HttpWebResponse response)
                 {
-                    using (response)
-                    using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    {
-                        var message = reader.ReadToEnd().Trim();
-                        throw new LicenseException(message.Length > 0 ? message : $"Der Lizenzserver hat die Anfrage abgelehnt ({(int)response.StatusCode}).", ex);
-                    }
+                    throw Refusal(response, ex);
                 }
             }
         }

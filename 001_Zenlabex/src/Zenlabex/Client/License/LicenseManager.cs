@@ -122,6 +122,17 @@ namespace Zenlabex.Client.License
             return null;
         }
 
+        /// <summary>Die Ablehnung des Lizenzservers als LicenseException mit seiner Meldung.</summary>
+        private static LicenseException Refusal(HttpWebResponse response, WebException ex)
+        {
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                var message = reader.ReadToEnd().Trim();
+                return new LicenseException(message.Length > 0 ? message : $"Der Lizenzserver hat die Anfrage abgelehnt ({(int)response.StatusCode}).", ex);
+            }
+        }
+
         /// <summary>Sendet eine Anfrage an den Lizenzserver (mit Formulardaten als POST, sonst GET); eine Ablehnung wird
         /// zur LicenseException mit der Meldung des Servers.</summary>
         private static async Task<string> SendAsync(Uri serverUri, string path, string form, CancellationToken cancellationToken)
@@ -150,12 +161,7 @@ namespace Zenlabex.Client.License
                 }
                 catch (WebException ex) when (ex.Response is HttpWebResponse response)
                 {
-                    using (response)
-                    using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    {
-                        var message = reader.ReadToEnd().Trim();
-                        throw new LicenseException(message.Length > 0 ? message : $"Der Lizenzserver hat die Anfrage abgelehnt ({(int)response.StatusCode}).", ex);
-                    }
+                    throw Refusal(response, ex);
                 }
             }
         }
