@@ -28,13 +28,15 @@ namespace PCSC
         /// </summary>
         public string[] GetReaders()
         {
+            // first the length of the list, then the list
             IntPtr len = IntPtr.Zero;
+            byte[] buffer = null;
             SCardError sc = Native.Error(Native.SCardListReaders(Handle, null, null, ref len));
-            if (sc == SCardError.NoReadersAvailable) return new string[0];
-            if (sc != SCardError.Success) throw new PCSCException(sc);
-
-            byte[] buffer = new byte[(long)len];
-            sc = Native.Error(Native.SCardListReaders(Handle, null, buffer, ref len));
+            if (sc == SCardError.Success)
+            {
+                buffer = new byte[(long)len];
+                sc = Native.Error(Native.SCardListReaders(Handle, null, buffer, ref len));
+            }
             if (sc == SCardError.NoReadersAvailable) return new string[0];
             if (sc != SCardError.Success) throw new PCSCException(sc);
 
