@@ -43,13 +43,8 @@ namespace VirtualCard
             pin = pin ?? "123456";
             puk = puk ?? "12345678";
 
-            var qes = new Dictionary<int, byte[]> { { 0x10, LoadOrMakeKey(keyFile).GetEncoded() } };
-            for (int i = 1; i <= 3; i++)
-            {
-                if (options.ContainsKey("ac" + i)) qes[i] = File.ReadAllBytes(options["ac" + i]);
-            }
             Apps[HPA] = new Dictionary<int, byte[]>();
-            Apps[QES] = qes;
+            Apps[QES] = new Dictionary<int, byte[]> { { 0x10, LoadOrMakeKey(keyFile).GetEncoded() } };
         }
 
         public override void Reset()

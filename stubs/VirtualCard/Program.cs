@@ -3,13 +3,13 @@
  *
  * Aufruf:
  *   mono VirtualCard.exe egk --pd PD.xml --vd VD.xml --gvd GVD.xml [--status 1] [--timestamp 20261218100000] [--port 35963]
- *   mono VirtualCard.exe ehba [--pin 123456] [--puk 12345678] [--key eHBA.pem] [--ac1 AC1.der --ac2 .. --ac3 ..] [--port 35963]
+ *   mono VirtualCard.exe ehba [--pin 123456] [--puk 12345678] [--key eHBA.pem] [--port 35963]
  *
  * egk:  PD, VD und GVD sind XML-Dateien; die Karte legt sie gzip-gepackt in EF.PD, EF.VD und EF.GVD ab,
  *       EF.StatusVD aus --status (Standard 0) und --timestamp (yyyyMMddHHmmss, Standard: jetzt, UTC).
  * ehba: PIN/PUK der QES (3 bzw. 10 Fehlversuche). --key: PEM-Datei mit RSA-Schlüssel und selbst signiertem
  *       Zertifikat; fehlt die Datei, werden beide erzeugt (RSA-2048) und dort gespeichert. Ohne --key bei
- *       jedem Start neu. --ac1..--ac3: DER-Dateien für EF.C.HP.QES-AC1..3 (sonst fehlen diese Dateien).
+ *       jedem Start neu. Die Attributzertifikate EF.C.HP.QES-AC1..3 fehlen.
  *
  * Die Karte verbindet sich als TCP-Client mit dem vpcd-Treiber von pcscd auf 127.0.0.1 (Port aus
  * /etc/reader.conf.d/vpcd, 0x8C7B = 35963). Jede Nachricht: 2 Byte Länge (big endian), dann die Daten.
