@@ -44,7 +44,7 @@ namespace AppKit
 
         /// <summary>Loads the main nib (Info.plist NSMainNibFile) with the application as its owner, calls
         /// DidFinishLaunching from the loop and runs it until <see cref="Terminate"/>; button titles read from
-        /// stdin press that button in the key window.</summary>
+        /// stdin press that button in the key window, and a line NAME=TEXT types TEXT into its text field with outlet NAME.</summary>
         public static void Main(string[] args)
         {
             new Thread(ReadUserInput) { IsBackground = true }.Start();
@@ -123,7 +123,7 @@ namespace AppKit
         /// <summary>Dispatches an event as the current event. A key down goes to the key window's first responder,
         /// a text field (the only one played): its field editor finds no command for the key (key equivalents such as
         /// Cmd+V are not bound without an Edit menu) and asks the field's delegate with "noop:" (DoCommandBySelector);
-        /// typing itself is not played.</summary>
+        /// typing itself comes from stdin (see Main).</summary>
         public void SendEvent(NSEvent theEvent)
         {
             CurrentEvent = theEvent;
@@ -236,9 +236,20 @@ namespace AppKit
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {
-                var title = line.Trim();
-                SharedApplication.BeginInvokeOnMainThread(() => SharedApplication.KeyWindow?.ContentView.Subviews
-                    .OfType<NSButton>().FirstOrDefault(b => b.Title == title)?.PerformClick(null));
+                var input = line.Trim();
+                var split = input.IndexOf('=');
+                SharedApplication.BeginInvokeOnMainThread(() =>
+                {
+                    var views = SharedApplication.KeyWindow?.ContentView.Reachable().ToList() ?? new List<NSView>();
+                    var field = views.OfType<NSTextField>().FirstOrDefault(f => f.Editable && f.Enabled && f.Outlet == input.Substring(0, Math.Max(split, 0)));
+                    if (field != null)
+                    {
+                        field.Type(input.Substring(split + 1));
+                        return;
+                    }
+
+                    views.OfType<NSButton>().FirstOrDefault(b => b.Title == input)?.PerformClick(null);
+                });
             }
         }
 

@@ -73,6 +73,10 @@ namespace AppKit
                 if (name == "outlet")
                 {
                     FindProperty(owner.GetType(), attribute.Value).SetValue(owner, obj);
+                    if (obj is NSView view)
+                    {
+                        view.Outlet = attribute.Value;
+                    }
                 }
                 else if (name == "action")
                 {

@@ -19,6 +19,8 @@ namespace AppKit
 
         public long IndexOf(NSTabViewItem item) => items.IndexOf(item);
 
+        internal override IEnumerable<NSView> Reachable() => Selected?.View.Reachable() ?? base.Reachable();
+
         public void SelectAt(long index) => Selected = items[(int)index];
     }
 }

@@ -2,6 +2,7 @@
 // pop-up button, button states (not drawn). A checkbox (NSButtonType.Switch) changes its state when clicked; a click
 // on a pop-up button (titled with its selected item) chooses the next item, as picking it from the pop-up menu.
 using System.Collections.Generic;
+using System.Linq;
 using Foundation;
 
 namespace AppKit
@@ -98,6 +99,25 @@ namespace AppKit
         }
 
         public NSView GetView(nint column, nint row, bool makeIfNecessary) => Delegate?.GetViewForItem(this, columns[(int)column], row);
+
+        /// <summary>The views of the rows; a click on one of them selects its row as well.</summary>
+        internal override IEnumerable<NSView> Reachable()
+        {
+            for (var row = 0; row < RowCount; row++)
+            {
+                var view = GetView(0, row, true);
+                var clicked = row;
+                if (view is NSControl control)
+                {
+                    control.Activated += (sender, e) => SelectRow(clicked, false);
+                }
+
+                foreach (var reached in view == null ? new NSView[0] : new[] { view }.Concat(view.Reachable()))
+                {
+                    yield return reached;
+                }
+            }
+        }
     }
 
     public partial class NSTableViewDataSource : NSObject

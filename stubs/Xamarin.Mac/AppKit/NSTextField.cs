@@ -1,5 +1,6 @@
 // Stand-in for macOS (Xamarin.Mac): lets the code run without drawing; not Apple's implementation.
 using System;
+using Foundation;
 
 namespace AppKit
 {
@@ -12,5 +13,15 @@ namespace AppKit
 
         /// <summary>Raised with the NSControlTextDidChangeNotification as sender.</summary>
         public event EventHandler Changed;
+
+        /// <summary>Typing as the user does: the value is set and the delegate and Changed hear of it.</summary>
+        internal void Type(string text)
+        {
+            var notification = NSNotification.FromName("NSControlTextDidChangeNotification", this);
+            StringValue = text;
+            Delegate?.EditingBegan(notification);
+            Delegate?.Changed(notification);
+            Changed?.Invoke(notification, EventArgs.Empty);
+        }
     }
 }
