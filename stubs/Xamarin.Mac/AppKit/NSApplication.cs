@@ -238,10 +238,11 @@ namespace AppKit
             {
                 var input = line.Trim();
                 var split = input.IndexOf('=');
+                var outlet = split > 0 ? input.Substring(0, split) : null;
                 SharedApplication.BeginInvokeOnMainThread(() =>
                 {
                     var views = SharedApplication.KeyWindow?.ContentView.Reachable().ToList() ?? new List<NSView>();
-                    var field = views.OfType<NSTextField>().FirstOrDefault(f => f.Editable && f.Enabled && f.Outlet == input.Substring(0, Math.Max(split, 0)));
+                    var field = views.OfType<NSTextField>().FirstOrDefault(f => outlet != null && f.Outlet == outlet && f.Editable && f.Enabled);
                     if (field != null)
                     {
                         field.Type(input.Substring(split + 1));

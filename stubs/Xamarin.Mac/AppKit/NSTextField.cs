@@ -19,7 +19,7 @@ namespace AppKit
         {
             var notification = NSNotification.FromName("NSControlTextDidChangeNotification", this);
             StringValue = text;
-            Delegate?.EditingBegan(notification);
+            Delegate?.EditingBegan(NSNotification.FromName("NSControlTextDidBeginEditingNotification", this));
             Delegate?.Changed(notification);
             Changed?.Invoke(notification, EventArgs.Empty);
         }
