@@ -284,6 +284,9 @@ namespace fenlaNex.Connect.Mac
             {
                 using (var publisher = new PublisherSocket())
                 {
+                    // Frames still queued when the socket is disposed are sent within this time (the
+                    // default of zero drops them); Cleanup below waits for it before the process ends.
+                    publisher.Options.Linger = TimeSpan.FromSeconds(1);
                     // The address holds the client hash, with '-' and '_' removed, so only the
                     // instance of the same client listens on it.
                     var address = PluginInvoker.AppendClientHash("ipc://myIpcConnectionFor");
@@ -308,6 +311,7 @@ namespace fenlaNex.Connect.Mac
                         .SendFrame("go!");
                 }
 
+                NetMQConfig.Cleanup();
                 return true;
             }
 

@@ -38,19 +38,19 @@ namespace fenlaNex.Connect.Mac.Tests
             {
                 subscriber.Connect(new PluginInvoker().AppendClientHash("ipc://myIpcConnectionFor"));
                 subscriber.SubscribeToAnyTopic();
-                // The publisher waits 500 ms for subscribers after its bind; a late connect misses the message, so up to three starts.
-                var hash = Guid.NewGuid().ToString("N");
-                List<string> frames = null;
-                for (var i = 0; i < 3 && frames?[0] != hash; i++)
+                // Every start delivers, its frames are sent before the process ends; a lost frame shows only now and then, so five starts.
+                for (var i = 0; i < 5; i++)
                 {
+                    var hash = Guid.NewGuid().ToString("N");
+                    List<string> frames = null;
                     using (var app = new AppProcess(AppProcess.NewHome(), $"-trigger {hash} 4711 Muster"))
                     {
                         subscriber.TryReceiveMultipartStrings(TimeSpan.FromSeconds(10), ref frames);
                         Assert.True(app.Ended());
                     }
-                }
 
-                Assert.Equal(new[] { hash, "4711", "Muster", "go!" }, frames);
+                    Assert.Equal(new[] { hash, "4711", "Muster", "go!" }, frames);
+                }
             }
         }
 
