@@ -366,51 +366,51 @@ namespace fenlaNex.Connect.Mac
             ShutdownPlugins();
             updateChecker.StopAll();
 
-            using (var window = new MainConfigurationWindowController())
+            // Not disposed here: the window stays open after this method returns and its close
+            // handler still uses the controller.
+            var window = new MainConfigurationWindowController();
+            window.userSettingsHelper = userSettingsHelper;
+            window.OnClose += (sender, e) =>
             {
-                window.userSettingsHelper = userSettingsHelper;
-                window.OnClose += (sender, e) =>
+                // Only OK stores the window values; cancel reloads the stored main
+                // configuration so changes made in AppData are dropped.
+                if (window.OkClicked)
                 {
-                    // Only OK stores the window values; cancel reloads the stored main
-                    // configuration so changes made in AppData are dropped.
-                    if (window.OkClicked)
-                    {
-                        RetrieveSettings(window);
-                        StoreMainConfiguration();
-                        SavePluginConfiguration();
-                        // The auto-start entry changes only after the settings are stored, so a
-                        // failed entry leaves the stored setting in place.
-                        ManageAutoStartInformation();
-                    }
-                    else
-                    {
-                        LoadMainConfiguration();
-                    }
-
-                    StartPlugins();
-                    CheckUpdateMode();
-                    inConfiguration = false;
-                };
-                window.OnLoadDone += (sender, e) =>
+                    RetrieveSettings(window);
+                    StoreMainConfiguration();
+                    SavePluginConfiguration();
+                    // The auto-start entry changes only after the settings are stored, so a
+                    // failed entry leaves the stored setting in place.
+                    ManageAutoStartInformation();
+                }
+                else
                 {
-                    window.InitializeComponents(versionInfo);
-                };
-                window.OnLogFilePathOpen += (sender, e) =>
+                    LoadMainConfiguration();
+                }
+
+                StartPlugins();
+                CheckUpdateMode();
+                inConfiguration = false;
+            };
+            window.OnLoadDone += (sender, e) =>
+            {
+                window.InitializeComponents(versionInfo);
+            };
+            window.OnLogFilePathOpen += (sender, e) =>
+            {
+                var pathWithEnv = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                // The same folder that AdjustLogFileName sets for the rolling log file;
+                // nothing opens if it does not exist yet.
+                string logFileFolder = Path.Combine(pathWithEnv, PluginInvoker.ClientName, versionInfo.ProductName, "Log");
+
+                if (Directory.Exists(logFileFolder))
                 {
-                    var pathWithEnv = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                    // The same folder that AdjustLogFileName sets for the rolling log file;
-                    // nothing opens if it does not exist yet.
-                    string logFileFolder = Path.Combine(pathWithEnv, PluginInvoker.ClientName, versionInfo.ProductName, "Log");
+                    NSWorkspace.SharedWorkspace.OpenFile(logFileFolder);
+                }
+            };
 
-                    if (Directory.Exists(logFileFolder))
-                    {
-                        NSWorkspace.SharedWorkspace.OpenFile(logFileFolder);
-                    }
-                };
-
-                window.ShowWindow(window.Window);
-                window.Window.MakeKeyAndOrderFront(window.Window);
-            }
+            window.ShowWindow(window.Window);
+            window.Window.MakeKeyAndOrderFront(window.Window);
 
             return true;
         }
