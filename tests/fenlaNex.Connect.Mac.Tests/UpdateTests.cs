@@ -60,6 +60,10 @@ namespace fenlaNex.Connect.Mac.Tests
             Assert.True(new AppReplacer().ReplaceApp(dest, source));
             Assert.Equal("1.1.0", VersionProvider.GetVersionByPropertyList(Path.Combine(dest, "Contents", "Info.plist")));
             Assert.False(new AppReplacer().ReplaceApp(dest, Path.Combine(tmp, "fehlt")));
+            // a subfolder that cannot be copied (a file stands in its place) fails the whole copy
+            var blocked = Directory.CreateDirectory(Path.Combine(tmp, "blockiert", App, "Contents")).FullName;
+            File.WriteAllText(Path.Combine(blocked, "MacOS"), "");
+            Assert.False(new AppReplacer().ReplaceApp(Path.GetDirectoryName(blocked), source));
         }
 
         [Theory]
@@ -170,13 +174,16 @@ namespace fenlaNex.Connect.Mac.Tests
             }
         }
 
-        /// <summary>StartUpdate from the running app: a small program beside the app's exe in an installed bundle answers each dialog.</summary>
-        [Fact]
-        public void StartUpdateWithZipWalksAlertWaitPasswordBackupAndStartsNewApp()
+        /// <summary>StartUpdate from the running app: a small program beside the app's exe in an installed bundle answers each dialog.
+        /// A zip of another version is removed and downloaded again, which without a licence ends the update with an error.</summary>
+        [Theory]
+        [InlineData("1.1.0", "\\[window\\] Update installieren\n")]
+        [InlineData("1.0.5", "\\[alert\\] Fehler: Es ist keine gültige Lizenz vorhanden. \\[Ok\\]\n")]
+        public void StartUpdateWithZipWalksAlertWaitPasswordBackupAndStartsNewAppOfTheDestVersion(string zipVersion, string lastScreen)
         {
             var home = Path.Combine(tmp, "home");
             var update = Path.Combine(home, "Telvenor", "fenlaNex #iConnect", "Update");
-            var zipped = Bundle(Path.Combine(tmp, "zip", App), "1.1.0");
+            var zipped = Bundle(Path.Combine(tmp, "zip", App), zipVersion);
             Directory.CreateDirectory(update);
             // made on Unix with an executable launcher, as on a Mac (Mono's ZipFile writes neither)
             var archive = Path.Combine(update, "Update.zip");
@@ -208,7 +215,7 @@ namespace fenlaNex.Connect.Mac.Tests
                     App.AppData.UpdateDownloadFolder = a[0];
                     new Thread(() => { for (;;) { Thread.Sleep(300); NSApplication.SharedApplication.BeginInvokeOnMainThread(() => {
                         var views = NSApplication.SharedApplication.KeyWindow?.ContentView.Subviews ?? new NSView[0];
-                        foreach (var field in views.OfType<NSSecureTextField>()) field.StringValue = ""geheim"";
+                        foreach (var field in views.OfType<NSSecureTextField>()) field.StringValue = ""Geheim #1"";
                         views.OfType<NSButton>().FirstOrDefault(b => b.Title == ""Ok"" || b.Title == ""OK"")?.PerformClick(null); }); } }) { IsBackground = true }.Start();
                     new Update.UpdateHelper().StartUpdate(""1.0.0"", ""1.1.0"", ""fenlaNex #iConnect""); } } }");
             Assert.True(Process.Start("mcs", $"-out:\"{macOS}/try.exe\" -r:\"{macOS}/fenlaNex.Connect.Mac.exe\" -r:\"{macOS}/Xamarin.Mac.dll\" \"{tmp}/try.cs\"").WaitForExit(60000));
@@ -219,11 +226,11 @@ namespace fenlaNex.Connect.Mac.Tests
             {
                 var screen = run.StandardOutput.ReadToEndAsync();
                 Assert.True(run.WaitForExit(60000));
-                Assert.Matches("(?s)^\\[alert\\] Warnung: .* 1.0.0 auf die Version 1.1.0 .*\n\\[window\\] Bitte warten!\n\\[window\\] Update installieren\n$", screen.Result);
-                Assert.Equal($"-update -pid={run.Id} -pass=geheim -target={Path.GetDirectoryName(Path.GetDirectoryName(macOS))}", Started());
+                Assert.Matches("(?s)^\\[alert\\] Warnung: .* 1.0.0 auf die Version 1.1.0 .*\n\\[window\\] Bitte warten!\n" + lastScreen + "$", screen.Result);
+                Assert.Equal(zipVersion == "1.1.0" ? $"-update -pid={run.Id} -pass=Geheim #1 -target={Path.GetDirectoryName(Path.GetDirectoryName(macOS))}" : null, Started());
             }
 
-            Assert.True(File.Exists(Path.Combine(home, "Telvenor", "fenlaNex #iConnect", "Backup", App, "Contents", "MacOS", "try.exe")));
+            Assert.Equal(zipVersion == "1.1.0", File.Exists(Path.Combine(home, "Telvenor", "fenlaNex #iConnect", "Backup", App, "Contents", "MacOS", "try.exe")));
             Assert.Empty(Directory.GetFiles(update, "*.zip"));
         }
     }

@@ -39,7 +39,9 @@ namespace fenlaNex.Connect.Mac.Update {
                     string[] subDirs = Directory.GetDirectories(sourcePath);
                     foreach (string dirName in subDirs) {
                         DirectoryInfo destinationSubDir = new DirectoryInfo(dirName);
-                        CopyDirectory(dirName, Path.Combine(destinationPath, destinationSubDir.Name));
+                        if (!CopyDirectory(dirName, Path.Combine(destinationPath, destinationSubDir.Name))) {
+                            return false;
+                        }
                     }
                     return true;
                 } else throw new DirectoryNotFoundException("[Update] source path not exists " + sourcePath);

@@ -84,7 +84,9 @@ namespace fenlaNex.Connect.Mac.Update
 
                 var archivFilePaths = Directory.EnumerateFiles(updatePath, "*.zip", SearchOption.TopDirectoryOnly);
                 if (!archivFilePaths.Any()) {
-                    MessageDialogHandler.ShowErrorDialog("Es wurde keine Update-Datei gefunden. Das Update wird abgebrochen.");
+                    AppDelegate.PluginInvoker.InvokeOnMainThread(delegate {
+                        MessageDialogHandler.ShowErrorDialog("Es wurde keine Update-Datei gefunden. Das Update wird abgebrochen.");
+                    });
                     return;
                 }
 
@@ -103,6 +105,7 @@ namespace fenlaNex.Connect.Mac.Update
                 if (updateFileExists && !ExtractedVersionIsDestVersion(extractPath, destVersion)) {
                     RemoveExistingArchives(updatePath);
                     PrepareAndStart(destVersion, productName);
+                    return;
                 }
 
                 var result = false;
@@ -148,7 +151,7 @@ namespace fenlaNex.Connect.Mac.Update
                 applicationPath = Directory.GetParent(applicationPath).Parent.FullName;
 
                 // host Anwendung neu starten
-                var args = String.Format("-update -pid={0} -pass={1} -target='{2}'", Process.GetCurrentProcess().Id, passWord, applicationPath);
+                var args = String.Format("-update -pid={0} -pass={1} -target='{2}'", Process.GetCurrentProcess().Id, QuoteForShell(passWord), applicationPath);
                 SwitchToOtherApplication(appPath, productName, args);
             }
             catch (UpdateException ex) {
@@ -185,9 +188,11 @@ namespace fenlaNex.Connect.Mac.Update
                         Log.Debug($"[Update] App gestartet '{executablePath}'");
                     } else {
                         Log.Error($"[Update] Fehler beim Starten von '{executablePath}'");
+                        return;
                     }
                 } catch (Exception ex) {
                     Log.Error($"[Update] Fehler beim Starten von '{executablePath}'", ex);
+                    return;
                 }
             } else {
                 string appName = "open -a " + QuoteForShell(executablePath);
@@ -202,6 +207,7 @@ namespace fenlaNex.Connect.Mac.Update
                 using (NSAppleEventDescriptor result = openApp.ExecuteAndReturnError(out error)) {
                     if (error != null) {
                         Log.Error($"[Update] Fehler beim Starten der Update-Datei. {error.Description}");
+                        return;
                     }
                 }
             }
