@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using Xunit;
 using Zenlabex.Client.License;
@@ -26,6 +28,16 @@ namespace Zenlabex.Client.Mac.Tests
 
             Assert.Equal(id, new Forms.LicenseManager("Test").GetClientId());
             Assert.NotEqual(new Guid(MD5.Create().ComputeHash(new byte[0])), id);
+        }
+
+        [Fact]
+        public void SecureServerAddressRegistersTheHttpsPrefix()
+        {
+            UriPrefixRegistration.RegisterUriPrefix("https://lizenz.test:8470");
+
+            // a prefix registered already is refused
+            var creator = (IWebRequestCreate)FormatterServices.GetUninitializedObject(typeof(WebRequest).Assembly.GetType("System.Net.HttpRequestCreator"));
+            Assert.False(WebRequest.RegisterPrefix(Uri.UriSchemeHttps, creator));
         }
 
         [Theory]

@@ -17,7 +17,7 @@ namespace Zenlabex.Client.Mac
             if (httpCreatorType != null)
             {
                 var creator = (IWebRequestCreate)FormatterServices.GetUninitializedObject(httpCreatorType);
-                if (serverAddress.StartsWith(Uri.UriSchemeHttp, StringComparison.InvariantCultureIgnoreCase))
+                if (serverAddress.StartsWith(Uri.UriSchemeHttp + Uri.SchemeDelimiter, StringComparison.InvariantCultureIgnoreCase))
                 {
                     WebRequest.RegisterPrefix(Uri.UriSchemeHttp, creator);
                 }
