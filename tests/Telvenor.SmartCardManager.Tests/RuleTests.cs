@@ -66,6 +66,19 @@ namespace Telvenor.SmartCardManager.Tests
         }
 
         [Fact]
+        public void EgkReadOnACardWithoutTheFilesThrowsTheCardStatus()
+        {
+            using (var card = CardProcess.EHBA())
+            {
+                var egk = new SCardEGK(card.Reader);
+                Assert.StartsWith("Status: 6A 82", Assert.Throws<SmartcardException>(() => egk.StatusVD.Status).Message);
+                Assert.Throws<SmartcardException>(() => egk.PD.PD);
+                Assert.Throws<SmartcardException>(() => egk.VD.VD);
+                Assert.Throws<SmartcardException>(() => egk.GVD.GVD);
+            }
+        }
+
+        [Fact]
         public void SignatureNeedsTheRightPin()
         {
             using (var card = CardProcess.EHBA())

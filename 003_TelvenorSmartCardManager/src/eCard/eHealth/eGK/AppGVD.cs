@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using Telvenor.SmartCardManager.Exceptions;
 using Telvenor.SmartCardManager.PCSC;
 using Telvenor.SmartCardManager.SApp;
 
@@ -32,6 +33,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
                 else
                 {
                     Debug.WriteLine("Fehler ReadGVD: " + result.StatusText);
+                    throw new SmartcardException(result.StatusText);
                 }
             }
             return this.data;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using Telvenor.SmartCardManager.Exceptions;
 using Telvenor.SmartCardManager.PCSC;
 using Telvenor.SmartCardManager.SApp;
 
@@ -27,6 +28,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
                 {
                     this.data = result.Data;
                 }
+                else throw new SmartcardException(result.StatusText);
             }
             return this.data;
         }
