@@ -105,6 +105,9 @@ namespace Telvenor.SmartCardManager.Tests
                 Assert.Throws<SmartcardException>(() => qes.ChangePin("1234", "4321"));
 
                 for (int i = 0; i < 3; i++) qes.CheckPin("0000");
+                // gesperrt: auch die richtige PIN wird abgewiesen, ohne verbleibende Versuche
+                check = qes.CheckPin("567890");
+                Assert.Equal((false, 0), (check.Correct, check.TryCounter));
                 Assert.Equal("StatusUnknown: 69 83", qes.GetStatus().ErrorKey);
                 Assert.Throws<SmartcardException>(() => qes.ResetRetryCounter("87654321"));
                 qes.ResetRetryCounter("12345678");

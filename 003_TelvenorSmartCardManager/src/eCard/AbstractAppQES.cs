@@ -144,10 +144,11 @@ namespace Telvenor.SmartCardManager.eCard
             {
                 correct = true;
             }
-            else
+            else if (result.SW1 == 0x63 && (result.SW2 & 0xF0) == 0xC0)
             {
                 // The remaining tries sit in the low nibble of SW2: 63 C2 gives 0xC2 - 0xC0 = 2.
-                // On success tryCounter stays 0.
+                // On success, and on any other status such as a blocked PIN (69 83), tryCounter
+                // stays 0.
                 tryCounter = Convert.ToInt16(result.SW2 - 0xC0);
             }
 
