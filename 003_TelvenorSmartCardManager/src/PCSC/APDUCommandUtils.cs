@@ -52,7 +52,7 @@ namespace Telvenor.SmartCardManager.PCSC
             SCardPCI sCardPCI = new SCardPCI();
             IntPtr pci = SCardPCI.GetPci(reader.ActiveProtocol);
             byte[] buffer = new byte[65000];
-            Debug.WriteLine(" call Command: {0}", BitConverter.ToString(command, 0, Math.Min(command.Length, 4)).Replace("-", " "));
+            Debug.WriteLine(" call Command: " + BitConverter.ToString(command, 0, Math.Min(command.Length, 4)).Replace("-", " "));
 
             SCardError sc = reader.Transmit(pci, command, sCardPCI, ref buffer);
 
@@ -104,7 +104,8 @@ namespace Telvenor.SmartCardManager.PCSC
             using (MemoryStream stream = new MemoryStream())
             {
                 // The offset i grows by 256 per step whatever the card returned. The loop ends
-                // only when the card answers with a status other than 90 00.
+                // only when the card answers with a status other than 90 00 or 62 82 (end of file
+                // reached: the data that comes with it is the last piece).
                 for (int i = 0; ; i += 256)
                 {
                     // P2 is forced to 0 for the first read; the P1 of readCMD is used only there.
@@ -120,7 +121,7 @@ namespace Telvenor.SmartCardManager.PCSC
                     }
 
                     Response response = isoReader.Transmit(readAPDU);
-                    if (response.StatusWord != 0x9000)
+                    if (response.StatusWord != 0x9000 && response.StatusWord != 0x6282)
                     {
                         // A failure on the first read is reported as an error. A later failure
                         // ends the loop, and the bytes read so far are returned as OK.
@@ -151,7 +152,7 @@ namespace Telvenor.SmartCardManager.PCSC
                 Data = data,
                 Le = le
             };
-            Debug.WriteLine(" call Command: {0}", SCUtils.ToHexString(new byte[] { command[0], command[1], command[2], command[3] }));
+            Debug.WriteLine(" call Command: " + SCUtils.ToHexString(new byte[] { command[0], command[1], command[2], command[3] }));
             Response response = isoReader.Transmit(commandApdu);
             // Success again means status 90 00; the error path logs and returns SW1/SW2 like the
             // raw SendAPDU.
