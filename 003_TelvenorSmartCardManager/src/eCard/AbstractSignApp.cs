@@ -48,10 +48,8 @@ namespace Telvenor.SmartCardManager.eCard
 
 
             bool flag = false;
-            // The normalized name, such as "SHA256WITHRSA", selects the BouncyCastle signer; without
-            // a name there is none.
-            string algorithmName = AlgorithmName;
-            var s = string.IsNullOrEmpty(algorithmName) ? null : SignerUtilities.GetSigner(algorithmName);
+            // The normalized name, such as "SHA256WITHRSA", selects the BouncyCastle signer.
+            var s = SignerUtilities.GetSigner(AlgorithmName);
 
             if (s != null)
             {
