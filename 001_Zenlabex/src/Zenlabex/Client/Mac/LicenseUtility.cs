@@ -12,12 +12,11 @@ namespace Zenlabex.Client.Mac
             bool dialogResult = false;
             using (var window = new AcquireLicenseFormController { ClientName = clientName })
             {
-                EventHandler onClose = (sender, e) =>
+                window.OnClose += (sender, e) =>
                 {
                     dialogResult = window.OkResult;
                     AppKit.NSApplication.SharedApplication.StopModal();
                 };
-                window.OnClose += onClose;
 
                 AppKit.NSApplication.SharedApplication.RunModalForWindow(window.Window);
             }

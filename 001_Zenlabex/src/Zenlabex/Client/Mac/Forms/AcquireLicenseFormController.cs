@@ -136,7 +136,7 @@ namespace Zenlabex.Client.Mac.Forms
                 var pasteboard = NSPasteboard.GeneralPasteboard;
                 if (pasteboard.PasteboardItems.Any())
                 {
-                    var itemString = NSPasteboard.GeneralPasteboard.GetStringForType(NSPasteboard.NSPasteboardTypeString);
+                    var itemString = pasteboard.GetStringForType(NSPasteboard.NSPasteboardTypeString);
 
                     if (isKeyFieldEditing)
                     {
