@@ -248,12 +248,12 @@ namespace fenlaNex.Connect.Mac
                 }
 
                 var replacer = new AppReplacer();
-                var executableName = AssemblyAttributeProvider.Title + ".app";
+                var appFileName = AssemblyAttributeProvider.Title + ".app";
                 // The source bundle is taken from <update folder>/<product version>/<title>.app,
                 // the folder of this running version.
-                var destinationPath = System.IO.Path.Combine(updatePath, versionInfo.ProductVersion, executableName);
+                var sourcePath = System.IO.Path.Combine(updatePath, versionInfo.ProductVersion, appFileName);
 
-                if (replacer.ReplaceApp(destPath, destinationPath, password))
+                if (replacer.ReplaceApp(destPath, sourcePath, password))
                 {
                     Log.Debug("Replace war ok, starte Anwendung in neuer Version... " + destPath);
                     var helper = new UpdateHelper();
@@ -398,10 +398,10 @@ namespace fenlaNex.Connect.Mac
             };
             window.OnLogFilePathOpen += (sender, e) =>
             {
-                var pathWithEnv = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
                 // The same folder that AdjustLogFileName sets for the rolling log file;
                 // nothing opens if it does not exist yet.
-                string logFileFolder = Path.Combine(pathWithEnv, PluginInvoker.ClientName, versionInfo.ProductName, "Log");
+                string logFileFolder = Path.Combine(userProfilePath, PluginInvoker.ClientName, versionInfo.ProductName, "Log");
 
                 if (Directory.Exists(logFileFolder))
                 {
@@ -556,25 +556,25 @@ namespace fenlaNex.Connect.Mac
             }
 
             // After the current plugins are stopped every loaded plugin is disposed, so current
-            // plugins are disposed twice; all plugins must be IDisposable or the cast throws.
+            // plugins are disposed twice.
             foreach (var plugin in AppData.StandalonePlugins)
             {
-                ((IDisposable)plugin).Dispose();
+                plugin.Dispose();
             }
 
             foreach (var plugin in AppData.ExportPlugins)
             {
-                ((IDisposable)plugin).Dispose();
+                plugin.Dispose();
             }
 
             foreach (var plugin in AppData.TransformPlugins)
             {
-                ((IDisposable)plugin).Dispose();
+                plugin.Dispose();
             }
 
             foreach (var plugin in AppData.ImportPlugins)
             {
-                ((IDisposable)plugin).Dispose();
+                plugin.Dispose();
             }
 
             Log.Info("All plugins shutted down");
@@ -617,7 +617,7 @@ namespace fenlaNex.Connect.Mac
             try
             {
                 plugin.Shutdown();
-                ((IDisposable)plugin).Dispose();
+                plugin.Dispose();
                 Log.Info($"Plugin '{plugin.Name}' shutted down");
             }
             catch (Exception ex)
@@ -781,13 +781,13 @@ namespace fenlaNex.Connect.Mac
             Log.Debug($"Is patched: {versionInfo.IsPatched}");
             Log.Debug($"Is pre-release: {versionInfo.IsPreRelease}");
 
-            var processArchitechture = Environment.Is64BitProcess ? "64 Bit" : "32 Bit";
-            Log.Debug($"Process architecture: {processArchitechture}");
+            var processArchitecture = Environment.Is64BitProcess ? "64 Bit" : "32 Bit";
+            Log.Debug($"Process architecture: {processArchitecture}");
 
             Log.Debug($".NET-Version: {Environment.Version}");
             Log.Debug($"Operating-System: {Environment.OSVersion.VersionString}");
-            var osArchitechture = Environment.Is64BitOperatingSystem ? "64 Bit" : "32 Bit";
-            Log.Debug($"OS-Architecture: {osArchitechture}");
+            var osArchitecture = Environment.Is64BitOperatingSystem ? "64 Bit" : "32 Bit";
+            Log.Debug($"OS-Architecture: {osArchitecture}");
             Log.Debug($"Machine-Name: {Environment.MachineName}");
             Log.Debug($"Domain: {Environment.UserDomainName}");
             Log.Debug($"Username: {Environment.UserName}");
@@ -820,8 +820,8 @@ namespace fenlaNex.Connect.Mac
 
                 try
                 {
-                    var pathWithEnv = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                    string folder = Path.Combine(pathWithEnv,
+                    var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                    string folder = Path.Combine(userProfilePath,
                         PluginInvoker.ClientName, versionInfo.ProductName, @"Log");
 
                     if (!Directory.Exists(folder))
@@ -971,29 +971,29 @@ namespace fenlaNex.Connect.Mac
                 AppData.AccountType = orderPrepareAccountType;
             }
 
-            if (updateMode != null && Enum.TryParse(updateMode, out UpdateMode mode2))
+            if (updateMode != null && Enum.TryParse(updateMode, out UpdateMode storedUpdateMode))
             {
-                AppData.UpdateMode = mode2;
+                AppData.UpdateMode = storedUpdateMode;
             }
-            else if (checkForUpdate != null && bool.TryParse(checkForUpdate.ToString(), out var checkUpdate))
+            else if (checkForUpdate != null && bool.TryParse(checkForUpdate, out var checkUpdate))
             {
                 AppData.UpdateMode = checkUpdate ? UpdateMode.CheckForOnlyNotification : UpdateMode.DisableAutomaticUpdateChecking;
             }
             
             SetUpdatePath(updatePath);
 
-            if (updateModeIntervalMinutes != null && int.TryParse(updateModeIntervalMinutes.ToString(), out var interval))
+            if (updateModeIntervalMinutes != null && int.TryParse(updateModeIntervalMinutes, out var interval))
             {
                 AppData.UpdateModeInformationWindowIntervalMinutes = interval;
             }
 
             // Auto-start is on only for a stored, valid "true".
-            AppData.AutoStart = autoStart != null && bool.TryParse(autoStart.ToString(), out var start) && start;
+            AppData.AutoStart = autoStart != null && bool.TryParse(autoStart, out var start) && start;
 
             // The inform flags are on unless a valid "false" is stored; missing or invalid values
             // count as true.
-            AppData.InformAboutImportData = informAboutImportData == null || !bool.TryParse(informAboutImportData, out var inform) || inform;
-            AppData.InformAboutTransformData = informAboutTransformData == null || !bool.TryParse(informAboutTransformData, out var inform2) || inform2;
+            AppData.InformAboutImportData = informAboutImportData == null || !bool.TryParse(informAboutImportData, out var informImport) || informImport;
+            AppData.InformAboutTransformData = informAboutTransformData == null || !bool.TryParse(informAboutTransformData, out var informTransform) || informTransform;
         }
 
         /// <summary>

@@ -39,8 +39,7 @@ namespace fenlaNex.Connect.Mac.Settings
                 try {
                     // A value that is not a JSON list of strings gives an empty list, the same as
                     // a missing key.
-                    var json = JsonConvert.DeserializeObject<List<string>>(value.ToString());
-                    return json;
+                    return JsonConvert.DeserializeObject<List<string>>(value);
                 } catch (JsonException) {
                 }
             }
