@@ -15,11 +15,11 @@ namespace fenlaNex.Connect.Mac
             get
             {
                 // Prefers the display name and falls back to the bundle name; if both are missing,
-                // obj is null and ToString throws, since Debug.Assert is compiled out of release
+                // name is null and ToString throws, since Debug.Assert is compiled out of release
                 // builds.
-                NSObject obj = NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName") ?? NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName");
-                Debug.Assert(obj != null && obj.ToString().Length > 0);
-                return obj.ToString();
+                NSObject name = NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName") ?? NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleName");
+                Debug.Assert(name != null && name.ToString().Length > 0);
+                return name.ToString();
             }
         }
 

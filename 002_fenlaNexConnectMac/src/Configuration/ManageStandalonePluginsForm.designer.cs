@@ -68,7 +68,7 @@ namespace fenlaNex.Connect.Mac.Configuration
 		{
 			base.AwakeFromNib ();
 
-			Window.WillClose += (a, __) => {
+			Window.WillClose += (sender, e) => {
 				ActivePlugins.Clear ();
 
 				foreach (var plugin in DataSource.Plugins) {
@@ -77,7 +77,7 @@ namespace fenlaNex.Connect.Mac.Configuration
 					}
 				}
 
-				OnClose?.Invoke (a, __);
+				OnClose?.Invoke (sender, e);
 			};
 		}
 

@@ -109,9 +109,9 @@ namespace fenlaNex.Connect.Mac.Update
                 }
 
                 var result = false;
-                var passWord = string.Empty;
+                var password = string.Empty;
                 AppDelegate.PluginInvoker.InvokeOnMainThread(delegate {
-                    result = this.ShowUserPasswordDialog(out passWord);
+                    result = this.ShowUserPasswordDialog(out password);
                 });
 
                 if (!result) {                    
@@ -151,7 +151,7 @@ namespace fenlaNex.Connect.Mac.Update
                 applicationPath = Directory.GetParent(applicationPath).Parent.FullName;
 
                 // host Anwendung neu starten
-                var args = String.Format("-update -pid={0} -pass={1} -target='{2}'", Process.GetCurrentProcess().Id, QuoteForShell(passWord), applicationPath);
+                var args = String.Format("-update -pid={0} -pass={1} -target='{2}'", Process.GetCurrentProcess().Id, QuoteForShell(password), applicationPath);
                 SwitchToOtherApplication(appPath, productName, args);
             }
             catch (UpdateException ex) {
@@ -176,9 +176,9 @@ namespace fenlaNex.Connect.Mac.Update
             }
 
             //starte app
-            Version current = new Version("11.0.0.0");
+            Version minimumOsVersion = new Version("11.0.0.0");
 
-            if (current <= Environment.OSVersion.Version) {
+            if (minimumOsVersion <= Environment.OSVersion.Version) {
                 Log.Debug($"[Update] starte App: {executablePath} {(args != null ? "mit Argumenten" : "")}");
                 try {
                     Process process = new Process();
@@ -195,14 +195,14 @@ namespace fenlaNex.Connect.Mac.Update
                     return;
                 }
             } else {
-                string appName = "open -a " + QuoteForShell(executablePath);
-                Log.Debug($"[Update] starte App: {appName} {(args != null ? "mit Argumenten" : "")}");
+                string command = "open -a " + QuoteForShell(executablePath);
+                Log.Debug($"[Update] starte App: {command} {(args != null ? "mit Argumenten" : "")}");
                 if (!string.IsNullOrEmpty(args)) {
                     args = " --args " + args;
-                    appName += args;
+                    command += args;
                 }
-                string backScript = "do shell script \"" + EscapeForAppleScript(appName) + "\"";
-                NSAppleScript openApp = new NSAppleScript(backScript);
+                string script = "do shell script \"" + EscapeForAppleScript(command) + "\"";
+                NSAppleScript openApp = new NSAppleScript(script);
                 NSDictionary error;
                 using (NSAppleEventDescriptor result = openApp.ExecuteAndReturnError(out error)) {
                     if (error != null) {
@@ -271,9 +271,9 @@ namespace fenlaNex.Connect.Mac.Update
             // extract
             string command = "unzip -o " + QuoteForShell(archivePath) + " -d " + QuoteForShell(extractPath);
             string script = "do shell script \"" + EscapeForAppleScript(command) + "\"";
-            NSAppleScript openApp = new NSAppleScript(script);
+            NSAppleScript unzipScript = new NSAppleScript(script);
             NSDictionary error;
-            using (NSAppleEventDescriptor result = openApp.ExecuteAndReturnError(out error)) {
+            using (NSAppleEventDescriptor result = unzipScript.ExecuteAndReturnError(out error)) {
                 if (error != null) {
                     Log.Error($"[Update] Fehler beim Entpacken der Update-Datei. {error.Description}");
                 } else {

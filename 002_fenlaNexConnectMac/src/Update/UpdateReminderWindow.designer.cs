@@ -65,8 +65,8 @@ namespace fenlaNex.Connect.Mac.Update
 				return true;
 			};
 
-			this.Window.WillClose += (_, __) => {
-				OnClose?.Invoke (_, __);
+			this.Window.WillClose += (sender, e) => {
+				OnClose?.Invoke (sender, e);
 			};
 		}
 
