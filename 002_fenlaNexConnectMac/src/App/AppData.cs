@@ -78,7 +78,7 @@ namespace fenlaNex.Connect.App
                 address = null;
             }
 
-            if (!int.TryParse(port?.Trim(), out var portNumber) || portNumber < 1 || portNumber > 65535)
+            if (!int.TryParse(port?.Trim(), out var portNumber) || portNumber < 1 || portNumber > IPEndPoint.MaxPort)
             {
                 valid = false;
                 portNumber = 0;
