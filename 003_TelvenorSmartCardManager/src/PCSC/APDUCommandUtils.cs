@@ -117,7 +117,7 @@ namespace Telvenor.SmartCardManager.PCSC
                         // 0x00, and i = 768 gives P1 0x03 and P2 0x00.
                         readAPDU.P1 = (byte)(i >> 8);
                         readAPDU.P2 = (byte)i;
-                        Debug.WriteLine("Read " + readAPDU.P1 + " " + SCUtils.ToHexString(((Apdu)readAPDU).ToArray()));
+                        Debug.WriteLine("Read " + readAPDU.P1 + " " + SCUtils.ToHexString(readAPDU.ToArray()));
                     }
 
                     Response response = isoReader.Transmit(readAPDU);

@@ -101,7 +101,7 @@ namespace Telvenor.SmartCardManager.Utils
 
             Byte[] pinArr = new byte[8] {
 
-                (byte) (0x20 | pin.Length), (byte) 0xff, (byte) 0xff, (byte) 0xff, (byte) 0xff, (byte) 0xff, (byte) 0xff, (byte) 0xff };
+                (byte) (0x20 | pin.Length), 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
 
             char[] charArr = pin.ToCharArray();
 
@@ -154,13 +154,13 @@ namespace Telvenor.SmartCardManager.Utils
             }
             else
             {
-                pinArr[3] = (byte)(0xff);
+                pinArr[3] = 0xff;
             }
 
-            pinArr[4] = (byte)(0xff);
-            pinArr[5] = (byte)(0xff);
-            pinArr[6] = (byte)(0xff);
-            pinArr[7] = (byte)(0xff);
+            pinArr[4] = 0xff;
+            pinArr[5] = 0xff;
+            pinArr[6] = 0xff;
+            pinArr[7] = 0xff;
             return pinArr;
         }
     }

@@ -29,10 +29,7 @@ namespace Telvenor.SmartCardManager.eCard
             }
             set
             {
-                // T is constrained only to an interface, so the property is set on a local copy of
-                // CardAccess.
-                T cardAccess = this.CardAccess;
-                cardAccess.ESignPin = value;
+                CardAccess.ESignPin = value;
             }
         }
 

@@ -38,8 +38,7 @@ namespace Telvenor.SmartCardManager.eCard
             }
             set
             {
-                T cardAccess = this.CardAccess;
-                cardAccess.QesPin = value;
+                CardAccess.QesPin = value;
             }
         }
 

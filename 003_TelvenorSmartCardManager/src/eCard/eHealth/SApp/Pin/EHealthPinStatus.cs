@@ -44,7 +44,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.SApp.Pin
                 }
                 else
                 {
-                    this.ErrorKey = "TransportStatusUnknown " + SCUtils.ToHexString(new Byte[] { sw2 }); ;
+                    this.ErrorKey = "TransportStatusUnknown " + SCUtils.ToHexString(new Byte[] { sw2 });
                 }
             }
             else if (sw1 == 0x63)
