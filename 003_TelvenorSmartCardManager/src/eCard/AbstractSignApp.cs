@@ -47,11 +47,11 @@ namespace Telvenor.SmartCardManager.eCard
         {
 
 
-            bool flag = false;
+            bool verified = false;
             // The normalized name, such as "SHA256WITHRSA", selects the BouncyCastle signer.
-            var s = SignerUtilities.GetSigner(AlgorithmName);
+            var signer = SignerUtilities.GetSigner(AlgorithmName);
 
-            if (s != null)
+            if (signer != null)
             {
 
                 try
@@ -62,11 +62,11 @@ namespace Telvenor.SmartCardManager.eCard
             		:  GetPublicKey : returns a RSACryptoServiceProvider. Thus you can simplify the process in two steps.
                     */
 
-                    var pubKey = this.Certificate;
+                    var certificate = this.Certificate;
                     // The certificate is read from the card on every call and converted to a
                     // BouncyCastle certificate only to take its public key.
-                    var bcert1b = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.X509Certificate(pubKey));
-                    AsymmetricKeyParameter param = bcert1b.GetPublicKey();
+                    var bcCertificate = DotNetUtilities.FromX509Certificate(new System.Security.Cryptography.X509Certificates.X509Certificate(certificate));
+                    AsymmetricKeyParameter publicKey = bcCertificate.GetPublicKey();
                     byte[] byteSource = null;
                     if (data is MemoryStream)
                     {
@@ -85,10 +85,10 @@ namespace Telvenor.SmartCardManager.eCard
                         }
                     }
 
-                    s.Reset();
-                    s.Init(false, param);
-                    s.BlockUpdate(byteSource, 0, byteSource.Length);
-                    flag = s.VerifySignature(signature);
+                    signer.Reset();
+                    signer.Init(false, publicKey);
+                    signer.BlockUpdate(byteSource, 0, byteSource.Length);
+                    verified = signer.VerifySignature(signature);
                 }
                 catch (Exception e)
                 {
@@ -99,9 +99,9 @@ namespace Telvenor.SmartCardManager.eCard
 
             }
 
-            Debug.WriteLine("VerifySignature with " + AlgorithmName + " " + flag);
+            Debug.WriteLine("VerifySignature with " + AlgorithmName + " " + verified);
             
-            return flag;
+            return verified;
         }
 
         private void FindAlgorithmByTestSignature()
