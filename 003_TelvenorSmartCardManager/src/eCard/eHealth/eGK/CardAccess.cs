@@ -17,7 +17,7 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eGK
 
         #region Command and Data
         public static readonly string APP_EGK = "D2 76 00 00 01 02";
-        public static readonly string CMD_SELECT_APP_EGK = "00 A4 04 0c 06 " + APP_EGK;
+        public static readonly string CMD_SELECT_APP_EGK = CMD_SELECT_IDLEN6 + APP_EGK;
 
         public static CommandApduTemplate CMD_READ_STATUS_VD = new CommandApduTemplate(ClaHighPart.Iso0, InstructionCode.ReadBinary, 0x08, 0x00, 0);
 

@@ -40,14 +40,14 @@ namespace Telvenor.SmartCardManager.eCard.eHealth.eHBA
         /// </summary>
         public static string APP_HPA = "D2 76 00 01 46 02";
 
-        public static string CMD_SELECT_APP_HPA = "00 A4 04 0c 06 " + APP_HPA;
+        public static string CMD_SELECT_APP_HPA = CMD_SELECT_IDLEN6 + APP_HPA;
 
         public static string CMD_READ_HPD = "00 B0 81 00 00";
 
         public static string APP_QES = "D2 76 00 00 66 01";
         public static string DF_QES = "D2 76 00 00 66 01";
 
-        public static string CMD_SELECT_APP_QES = "00 A4 04 0c 06 " + APP_QES;
+        public static string CMD_SELECT_APP_QES = CMD_SELECT_IDLEN6 + APP_QES;
         private const string CMD_SELECT_SECURE_ENV = "00 22 F3 ";
         private const string CMD_SELECT_SECURE_ENV_SINGLE = "00 22 F3 01";
         private const string CMD_SELECT_SECURE_ENV_COMFORT = "00 22 F3 02";
